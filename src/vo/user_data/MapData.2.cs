@@ -1,0 +1,1 @@
+namespace play_car.vo.user_data;
