@@ -44,6 +44,7 @@ public partial class TapTapPage : Control
 
 	private void _on_get_account_pressed()
 	{
+		_taptap.TapTapGetAccountInfo();
 	}
 
 	private void _on_rank_add_pressed()

@@ -7,6 +7,7 @@ using play_car.scene.setting;
 using play_car.util;
 using play_car.vo;
 using play_car.vo.user_data;
+using PartData = play_car.vo.PartData;
 
 
 namespace play_car.global_node;
@@ -16,6 +17,15 @@ public enum GameState
     Ready,
     Start,
     Over,
+}
+
+/// <summary>
+/// 余额类型，与 BalanceChanged 的 type 一致
+/// </summary>
+public enum UserResourceType
+{
+    COINS = 1,
+    DIAMONDS = 2,
 }
 
 /// <summary>

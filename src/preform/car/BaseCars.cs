@@ -5,7 +5,6 @@ using play_car.preform.car.smoke;
 using play_car.preform.parts.car_parts;
 using play_car.preform.sprite_stack;
 using play_car.preform.steering_wheel;
-using play_car.preform.track;
 using play_car.util;
 using play_car.vo;
 using play_car.vo.user_data;
@@ -104,7 +103,7 @@ public abstract partial class BaseCars : CharacterBody2D
         No2Capacity = carCopy.No2;
         No2Strength = carCopy.No2Strength;
         Stack.Init(carCopy.SpritePath, carCopy.DefaultX);
-        // Taken after part bonuses, so a reset at Prepare keeps the upgraded top speed.
+        // Taken after part bonuses, so a reset at Ready keeps the upgraded top speed.
         DefaultMaxSpeed = carCopy.MaxSpeed;
         foreach (var part in parts)
         {
@@ -128,7 +127,7 @@ public abstract partial class BaseCars : CharacterBody2D
         _stateCar = (GameState)state;
         switch (_stateCar)
         {
-            case GameState.Prepare:
+            case GameState.Ready:
                 IdleSpeedSound.Play();
                 _replay = replay;
                 // A replay keeps the recorded history so it can be played back; only a live race
@@ -350,7 +349,7 @@ public abstract partial class BaseCars : CharacterBody2D
 
     public void OpenLight()
     {
-        Stack.EnableLight();
+        Stack.EnableLight(true);
     }
 
     public void InitRotation(float angle)

@@ -24,15 +24,15 @@ public partial class UserData : Resource
     [Export]
     public int Diamond;
     [Export]
-    public Godot.Collections.Dictionary<CarCodes, Godot.Collections.Array<PartCode>> CarsData;
+    public Godot.Collections.Dictionary<CarCodes, Godot.Collections.Array<PartCode>> CarsData = new();
     [Export]
-    public Godot.Collections.Array<MapCode> UnlockMaps;
+    public Godot.Collections.Array<MapCode> UnlockMaps = new();
     [Export]
-    private Godot.Collections.Dictionary<string, string> _mapBastTime;
+    private Godot.Collections.Dictionary<string, string> _mapBastTime = new();
     [Export]
-    public Godot.Collections.Array<PartCode> Parts;
+    public Godot.Collections.Array<PartCode> Parts = new();
     [Export]
-    public Godot.Collections.Dictionary<string, int> DayRewardCount;
+    public Godot.Collections.Dictionary<string, int> DayRewardCount = new();
     private int _maxReward = 0;
     public void UpdateMapBastTime(MapCode mapCode, int laps, float time)
     {

@@ -1,15 +1,6 @@
 using Godot;
 
 namespace play_car.preform.environment.tree;
-public enum TreeType
-{
-    Yello,
-    Green,
-    White,
-    StartGreen,
-    YelloGreen,
-}
-
 public partial class PineTree : AnimatedSprite2D
 {
 	/// <summary>

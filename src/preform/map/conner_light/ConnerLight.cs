@@ -5,7 +5,7 @@ namespace play_car.preform.map.conner_light;
 public partial class ConnerLight : Area2D
 {
     [Export] AudioStreamPlayer2D _enter;
-    [Signal] private delegate void CarEnteredEventHandler();
+    [Signal] public delegate void CarEnteredEventHandler();
     public override void _Ready()
     {
         base._Ready();

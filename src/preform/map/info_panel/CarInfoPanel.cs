@@ -44,7 +44,7 @@ public partial class CarInfoPanel : CanvasLayer
 	{
 		GameState myState = (GameState)state;
 
-		if (myState == GameState.Playing)
+		if (myState == GameState.Start)
 		{
 			_replay = replay;
 			if (replay)

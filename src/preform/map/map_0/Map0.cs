@@ -74,7 +74,7 @@ public partial class Map0 : BaseMap
 	{
 		GameState myState = (GameState)state;
 		base.ConnectGameState(state, replay);
-		if (myState == GameState.Playing && _connerLights.Count > 0)
+		if (myState == GameState.Start && _connerLights.Count > 0)
 		{
 			foreach (ConnerLight light in _connerLights)
 			{

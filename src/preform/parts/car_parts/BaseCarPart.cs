@@ -21,7 +21,7 @@ public partial class BaseCarPart : Node
 			return;
 
 		GameState state = (GameState)gameState;
-		if (state == GameState.Init)
+		if (state == GameState.Ready)
 		{
 			InitActivate();
 		}

@@ -7,6 +7,7 @@ using play_car.preform.ui.car_upgrade;
 using play_car.scene.shop.shop_info;
 using play_car.vo;
 using play_car.vo.user_data;
+using PartData = play_car.vo.PartData;
 
 namespace play_car.scene.garage.car_info;
 

@@ -4,6 +4,7 @@ using play_car.scene.shop.shelf.part_box;
 using play_car.util;
 using play_car.vo;
 using play_car.vo.user_data;
+using PartData = play_car.vo.PartData;
 
 namespace play_car.scene.garage.sell_page;
 

@@ -1,6 +1,5 @@
 using Godot;
 using play_car.global_node;
-using play_car.scene.game.place;
 using play_car.scene.shop.shelf.part_box;
 
 namespace play_car.scene.shop.shelf;

@@ -6,6 +6,7 @@ using play_car.vo.user_data;
 using play_car.preform.sprite_stack;
 using play_car.preform.parts;
 using play_car.util;
+using PartData = play_car.vo.PartData;
 
 namespace play_car.scene.shop.shop_info;
 

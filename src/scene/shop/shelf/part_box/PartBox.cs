@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Godot;
 using play_car.global_node;
-using play_car.scene.game.place;
 using play_car.vo;
 
 namespace play_car.scene.shop.shelf.part_box;
