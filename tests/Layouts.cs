@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using Godot;
+using play_car.preform.car;
+using play_car.preform.car.smoke;
+using play_car.preform.map;
+using play_car.preform.map.map_prop.fireworks;
+using play_car.preform.map.map_prop.traffic_light;
+using play_car.preform.sprite_stack;
+using play_car.vo;
+
+namespace play_car.tests;
+
+/// <summary>
+/// The layouts the race code looks up by path, built from the project's own classes as their scenes
+/// would hold them and packed under the scenes' paths (scenes are not written). Pack them after the
+/// game boots, since a boot empties the resource cache.
+/// </summary>
+public static class Layouts
+{
+    private static void Pack(Node root, string path)
+    {
+        root.Name = Path.GetFileNameWithoutExtension(path);
+        var packed = new PackedScene();
+        packed.Pack(root);
+        packed.TakeOverPath(path);
+    }
+
+    /// <summary>Every car of the catalogue: the car class with its SpriteStack, collision shape, markers and smoke.</summary>
+    public static void Cars()
+    {
+        foreach (var data in CarsData.AllCars.Values)
+        {
+            var stem = Path.GetFileNameWithoutExtension(data.CarNodePath);
+            var type = typeof(BaseCars).Assembly.GetTypes()
+                .Single(t => t.Name == stem && typeof(BaseCars).IsAssignableFrom(t));
+            var car = (BaseCars)Activator.CreateInstance(type);
+            var stack = new SpriteStack { Name = "SpriteStack" };
+            var shape = new CollisionShape2D { Name = "CollisionShape2D" };
+            car.AddChild(stack);
+            car.AddChild(shape);
+            stack.Set("_collisionShape", shape);
+            shape.AddChild(new Marker2D { Name = "L", Position = new Vector2(-12, -8) });
+            shape.AddChild(new Marker2D { Name = "R", Position = new Vector2(-12, 8) });
+            shape.AddChild(new CarSmoke { Name = "LSmoke" });
+            shape.AddChild(new CarSmoke { Name = "RSmoke" });
+            Pack(car, data.CarNodePath);
+        }
+    }
+
+    /// <summary>
+    /// A map of class T at its MapsData path: StartPos, a TrafficLight whose timer's timeout reaches
+    /// _on_timer_timeout, CheckPoint holding Area2Ds named 1..checkpoints, and Prop with Fireworks.
+    /// </summary>
+    public static T Map<T>(int checkpoints = 3, Action<T> extra = null) where T : BaseMap, new()
+    {
+        var map = new T();
+        map.AddChild(new Marker2D { Name = "StartPos", Position = new Vector2(100, 200), RotationDegrees = 90 });
+        var light = new TrafficLight { Name = "TrafficLight" };
+        var timer = new Timer { Name = "Timer", WaitTime = 1 };
+        light.AddChild(timer);
+        light.Set("_timer", timer);
+        timer.Connect(Timer.SignalName.Timeout, new Callable(light, "_on_timer_timeout"), (uint)GodotObject.ConnectFlags.Persist);
+        map.AddChild(light);
+        var checkPoint = new Node2D { Name = "CheckPoint" };
+        for (var i = 1; i <= checkpoints; i++)
+        {
+            checkPoint.AddChild(new Area2D { Name = i.ToString(), Position = new Vector2(100 * i, 0) });
+        }
+
+        map.AddChild(checkPoint);
+        var prop = new Node2D { Name = "Prop" };
+        prop.AddChild(new Fireworks { Name = "Fireworks" });
+        map.AddChild(prop);
+        extra?.Invoke(map);
+        var path = MapsData.AllMaps.Values.Single(m => Path.GetFileNameWithoutExtension(m.MapPath) == typeof(T).Name).MapPath;
+        Pack(map, path);
+        return map;
+    }
+}
