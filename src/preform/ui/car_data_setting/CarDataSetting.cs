@@ -11,6 +11,7 @@ public partial class CarDataSetting : Control
     [Export] private VBoxContainer _box;
     private PackedScene _bar = GD.Load<PackedScene>("res://preform/ui/data_bar/DataBar.tscn");
     private CarData _data;
+    private static readonly System.Collections.Generic.Dictionary<car.CarCodes, CarData> _original = new();
     /// <summary>
     /// Each bar's callable writes straight into _data, so edits take effect as the slider moves,
     /// before any save.
@@ -18,6 +19,7 @@ public partial class CarDataSetting : Control
     public void InitData(car.CarCodes code)
     {
         _data = CarsData.GetCarDataByCode(code);
+        _original.TryAdd(code, CarData.CopyCarData(_data));
         InitBar(new data_bar.DataBarVo {
             Name = "最大速度",
             Value = _data.MaxSpeed,
@@ -78,14 +80,13 @@ public partial class CarDataSetting : Control
     private void _on_reset_pressed()
     {
         UserResource res = GlobalManager.ResourceNode;
-        // SlotCount is restored too, although no bar edits it.
-        CarData original = CarsData.AllCars[_data.CarCode];
+        // _data is the catalogue entry itself, so reset reads the copy taken before any edit.
+        CarData original = _original[_data.CarCode];
         _data.MaxSpeed = original.MaxSpeed;
         _data.AccelerationFactor = original.AccelerationFactor;
         _data.DriftFactor = original.DriftFactor;
         _data.No2 = original.No2;
         _data.SteeringSpeed = original.SteeringSpeed;
-        _data.SlotCount = original.SlotCount;
         res.SaveUserData(true);
         QueueFree();
     }
