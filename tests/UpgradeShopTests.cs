@@ -211,12 +211,13 @@ public class UpgradeShopTests
         using var game = new Game();
         var data = GlobalManager.ResourceNode.GetUserData();
         data.GoldCoin = 300;
-        data.Diamond = 5;
+        data.Diamond = 9;
         PackShelfPage(new ShopPage(), CarPlace.Shop, new ShopInfo(), "res://scene/shop/ShopPage.tscn");
         var page = MenuTests.Open<ShopPage>(game, "_on_shop_pressed");
         var shelf = page.GetNode("ShopShelf");
         var info = page.GetNode<ShopInfo>("ShopInfo");
         var coins = Game.Get<Label>(page.GetNode("CoinBox"), "_coinLabel");
+        var diamonds = Game.Get<Label>(page.GetNode("CoinBox"), "_diamondLabel");
         string Name() => Game.Get<Label>(info, "_name").Text;
         void Buy(string tip = null)
         {
@@ -239,6 +240,8 @@ public class UpgradeShopTests
         Game.Press(shelf, "_on_car_shop_button_pressed");
         Game.Press(cars[0], "_on_gui_input", Game.Click);
         Buy("该车辆已拥有");
+        Game.Press(cars[2], "_on_gui_input", Game.Click);
+        Buy("没有足够钻石");
         Game.Press(cars[1], "_on_gui_input", Game.Click);
         game.Frames();
         Assert.Equal(("狂野吉普", "249"), (Name(), Game.Get<Label>(info, "_coin").Text));
@@ -257,14 +260,12 @@ public class UpgradeShopTests
         Assert.Equal(new[] { "速度: -5", "加速度: +18" }, Texts(info));
         Buy("没有足够金币");
         Click(parts.Single(p => p.Data.Code == PartCode.No2Fire));
-        Buy("没有足够钻石");
-        Click(parts.Single(p => p.Data.Code == PartCode.RainTyre));
         Buy();
-        Assert.Equal((22, 5), (data.GoldCoin, data.Diamond));
-        Assert.Equal(new[] { PartCode.RainTyre }, data.Parts);
+        Assert.Equal((51, 0), (data.GoldCoin, data.Diamond));
+        Assert.Equal(new[] { PartCode.No2Fire }, data.Parts);
         Assert.Single(info.GetChildren().OfType<Sprite2D>());
         game.Seconds(1.1);
-        Assert.Equal("22", coins.Text);
+        Assert.Equal(("51", "0"), (coins.Text, diamonds.Text));
         Assert.Empty(info.GetChildren().OfType<Node2D>());
 
         Game.Press(page, "_on_gift_pressed");
