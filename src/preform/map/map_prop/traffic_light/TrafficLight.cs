@@ -69,7 +69,7 @@ public partial class TrafficLight : Node2D
 			// The start frame and the Start state switch together, so the green light appears as
 			// the race begins.
 			_sprite.Frame = 2;
-			GlobalManager.GameDataNode.StateCarHandler(GameState.Start, false);
+			GlobalManager.GameDataNode.StateCarHandler(GameState.Start, _replay);
 
 		}
 		else
