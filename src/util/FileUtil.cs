@@ -10,7 +10,7 @@ namespace play_car.util;
 
 public abstract class FileUtil
 {
-    private static readonly string _host = "https://www.ghost-server.example";
+    private static string _host => (string)ProjectSettings.GetSetting("play_car/ghost_server/host", "https://www.ghost-server.example");
     private static readonly string _gamePlatform = "TapTap";
 
     /// <summary>
