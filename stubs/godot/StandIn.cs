@@ -121,53 +121,19 @@ namespace Godot
         /// <summary>Reads project.godot's settings; returns the autoloads in their order.</summary>
         private static List<(string Name, string Path)> ReadProject(string file)
         {
-            var autoloads = new List<(string, string)>();
-            var section = "";
-            var skipping = false;
-            foreach (var raw in File.ReadAllLines(file))
+            var project = new ConfigFile();
+            project.Load(file);
+            foreach (var section in project.GetSections())
             {
-                var line = raw.Trim();
-                if (skipping)
+                foreach (var key in project.GetSectionKeys(section))
                 {
-                    skipping = line != "}";
-                    continue;
-                }
-
-                if (line.Length == 0 || line.StartsWith(';'))
-                {
-                    continue;
-                }
-
-                if (line.StartsWith('[') && line.EndsWith(']'))
-                {
-                    section = line[1..^1];
-                    continue;
-                }
-
-                var eq = line.IndexOf('=');
-                if (eq < 0)
-                {
-                    continue;
-                }
-
-                var key = line[..eq].Trim();
-                var value = line[(eq + 1)..].Trim();
-                if (value.StartsWith('{') && !value.EndsWith('}'))
-                {
-                    skipping = true;
-                    ProjectSettings.Settings[section + "/" + key] = true;
-                    continue;
-                }
-
-                var parsed = ConfigFile.Parse(value);
-                ProjectSettings.Settings[section + "/" + key] = parsed;
-                if (section == "autoload")
-                {
-                    autoloads.Add((key, ((string)parsed).TrimStart('*')));
+                    ProjectSettings.Settings[section + "/" + key] = project.GetValue(section, key);
                 }
             }
 
-            return autoloads;
+            return project.GetSectionKeys("autoload")
+                .Select(key => (key, ((string)project.GetValue("autoload", key)).TrimStart('*')))
+                .ToList();
         }
 
         private static IEnumerable<string> ReadBuses(string file)

@@ -247,9 +247,10 @@ namespace Godot
 
             _sections.Clear();
             var section = "";
-            foreach (var raw in File.ReadAllLines(real))
+            var lines = File.ReadAllLines(real);
+            for (var i = 0; i < lines.Length; i++)
             {
-                var line = raw.Trim();
+                var line = lines[i].Trim();
                 if (line.Length == 0 || line.StartsWith(';'))
                 {
                     continue;
@@ -267,11 +268,26 @@ namespace Godot
                     return Error.ParseError;
                 }
 
-                SetValue(section, line[..eq].Trim(), Parse(line[(eq + 1)..].Trim()));
+                var value = line[(eq + 1)..].Trim();
+                // A value spread over lines ({...} or [...]) is kept as its text.
+                while (Open(value) && i + 1 < lines.Length)
+                {
+                    value += "\n" + lines[++i];
+                }
+
+                SetValue(section, line[..eq].Trim(), Parse(value));
             }
 
             return Error.Ok;
         }
+
+        public string[] GetSections() => _sections.Keys.ToArray();
+
+        public string[] GetSectionKeys(string section) =>
+            _sections.TryGetValue(section, out var keys) ? keys.Keys.ToArray() : System.Array.Empty<string>();
+
+        private static bool Open(string value) => (value.StartsWith('{') || value.StartsWith('['))
+            && value.Count(c => c is '{' or '[') > value.Count(c => c is '}' or ']');
 
         private static string Format(object value) => value switch
         {
