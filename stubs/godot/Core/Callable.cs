@@ -35,11 +35,6 @@ namespace Godot
         public static Callable From(Action action) => new(action);
         public static Callable From<T0>(Action<T0> action) => new(action);
         public static Callable From<T0, T1>(Action<T0, T1> action) => new(action);
-        public static Callable From<T0, T1, T2>(Action<T0, T1, T2> action) => new(action);
-        public static Callable From<T0, T1, T2, T3>(Action<T0, T1, T2, T3> action) => new(action);
-        public static Callable From<TResult>(Func<TResult> func) => new(func);
-        public static Callable From<T0, TResult>(Func<T0, TResult> func) => new(func);
-        public static Callable From<T0, T1, TResult>(Func<T0, T1, TResult> func) => new(func);
 
         /// <summary>A delegate callable whose target was freed, or a named one, checks its object.</summary>
         internal bool TargetFreed => Target != null && Target.Freed;

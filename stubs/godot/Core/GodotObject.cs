@@ -8,14 +8,6 @@ namespace Godot
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class ExportAttribute : Attribute
     {
-        public ExportAttribute(PropertyHint hint = PropertyHint.None, string hintString = "")
-        {
-        }
-    }
-
-    public enum PropertyHint
-    {
-        None = 0,
     }
 
     [AttributeUsage(AttributeTargets.Delegate)]
@@ -25,11 +17,6 @@ namespace Godot
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ToolAttribute : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class GlobalClassAttribute : Attribute
     {
     }
 
@@ -74,8 +61,6 @@ namespace Godot
 
         public static bool IsInstanceValid(GodotObject instance) => instance != null && !instance.Freed;
 
-        public static GodotObject InstanceFromId(ulong instanceId) => null;
-
         public void Dispose()
         {
         }
@@ -114,22 +99,6 @@ namespace Godot
                 {
                     list.RemoveAll(c => c.Callable == callable);
                 }
-            }
-        }
-
-        public bool IsConnected(StringName signal, Callable callable)
-        {
-            lock (_connections)
-            {
-                return _connections.TryGetValue(signal, out var list) && list.Any(c => c.Callable == callable);
-            }
-        }
-
-        public bool HasConnections(StringName signal)
-        {
-            lock (_connections)
-            {
-                return _connections.TryGetValue(signal, out var list) && list.Count > 0;
             }
         }
 

@@ -17,26 +17,13 @@ namespace Godot
 
         public static Vector2 Zero => new(0, 0);
         public static Vector2 One => new(1, 1);
-        public static Vector2 Right => new(1, 0);
-        public static Vector2 Down => new(0, 1);
 
         public readonly float Length() => MathF.Sqrt(X * X + Y * Y);
-        public readonly float LengthSquared() => X * X + Y * Y;
         public readonly float Dot(Vector2 with) => X * with.X + Y * with.Y;
         public readonly float Angle() => MathF.Atan2(Y, X);
-        public readonly float AngleToPoint(Vector2 to) => (to - this).Angle();
-        public readonly float DistanceTo(Vector2 to) => (to - this).Length();
         public readonly bool IsFinite() => float.IsFinite(X) && float.IsFinite(Y);
 
-        public readonly Vector2 Normalized()
-        {
-            var l = Length();
-            return l == 0 ? this : this / l;
-        }
-
         public readonly Vector2 Lerp(Vector2 to, float weight) => new(X + (to.X - X) * weight, Y + (to.Y - Y) * weight);
-        public readonly Vector2 Rotated(float angle) => new(X * MathF.Cos(angle) - Y * MathF.Sin(angle), X * MathF.Sin(angle) + Y * MathF.Cos(angle));
-        public readonly bool IsEqualApprox(Vector2 to) => Mathf.IsEqualApprox(X, to.X) && Mathf.IsEqualApprox(Y, to.Y);
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.X + b.X, a.Y + b.Y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.X - b.X, a.Y - b.Y);
@@ -105,12 +92,10 @@ namespace Godot
     public static class Colors
     {
         public static Color White => new(1, 1, 1);
-        public static Color Black => new(0, 0, 0);
         public static Color Yellow => new(1, 1, 0);
         public static Color DarkGreen => new(0, 0.392157f, 0);
         public static Color DarkRed => new(0.545098f, 0, 0);
         public static Color DarkGray => new(0.662745f, 0.662745f, 0.662745f);
-        public static Color Transparent => new(1, 1, 1, 0);
     }
 
     public struct Rect2 : IEquatable<Rect2>
@@ -155,29 +140,12 @@ namespace Godot
         public const float Tau = MathF.PI * 2;
 
         public static float Abs(float s) => Math.Abs(s);
-        public static int Abs(int s) => Math.Abs(s);
-        public static float Sin(float s) => MathF.Sin(s);
         public static float Cos(float s) => MathF.Cos(s);
-        public static double Sin(double s) => Math.Sin(s);
-        public static double Cos(double s) => Math.Cos(s);
-        public static float Atan2(float y, float x) => MathF.Atan2(y, x);
-        public static float Sqrt(float s) => MathF.Sqrt(s);
-        public static float Max(float a, float b) => Math.Max(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
-        public static int Max(int a, int b) => Math.Max(a, b);
-        public static int Min(int a, int b) => Math.Min(a, b);
-        public static float Floor(float s) => MathF.Floor(s);
         public static float DegToRad(float deg) => deg * (Pi / 180f);
-        public static double DegToRad(double deg) => deg * (Math.PI / 180.0);
         public static float RadToDeg(float rad) => rad * (180f / Pi);
-        public static double RadToDeg(double rad) => rad * (180.0 / Math.PI);
         public static float Lerp(float from, float to, float weight) => from + (to - from) * weight;
-        public static double Lerp(double from, double to, double weight) => from + (to - from) * weight;
         public static float InverseLerp(float from, float to, float weight) => (weight - from) / (to - from);
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-        public static double Clamp(double value, double min, double max) => value < min ? min : value > max ? max : value;
-        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
-        public static bool IsEqualApprox(float a, float b) => a == b || Math.Abs(a - b) < 0.00001f * Math.Max(1f, Math.Abs(a));
 
         public static float Wrap(float value, float min, float max)
         {

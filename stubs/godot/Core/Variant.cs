@@ -47,48 +47,28 @@ namespace Godot
             _ => Value.ToString(),
         };
 
-        public T As<T>() => (T)StandInConvert.To(Value, typeof(T));
-
-        public static Variant From<T>(in T from) => new(from);
-
         internal static Variant Wrap(object value) => value is Variant v ? v : new Variant(value);
 
         public static implicit operator Variant(bool from) => new(from);
         public static implicit operator Variant(int from) => new((long)from);
         public static implicit operator Variant(long from) => new(from);
-        public static implicit operator Variant(uint from) => new((long)from);
-        public static implicit operator Variant(ulong from) => new((long)from);
         public static implicit operator Variant(float from) => new((double)from);
         public static implicit operator Variant(double from) => new(from);
         public static implicit operator Variant(string from) => new(from);
         public static implicit operator Variant(StringName from) => new(from);
-        public static implicit operator Variant(NodePath from) => new(from);
         public static implicit operator Variant(GodotObject from) => new(from);
         public static implicit operator Variant(Vector2 from) => new(from);
-        public static implicit operator Variant(Vector3 from) => new(from);
         public static implicit operator Variant(Color from) => new(from);
-        public static implicit operator Variant(Rect2 from) => new(from);
-        public static implicit operator Variant(Callable from) => new(from);
-        public static implicit operator Variant(Collections.Array from) => new(from);
         public static implicit operator Variant(Collections.Dictionary from) => new(from);
 
         public static explicit operator bool(Variant from) => (bool)StandInConvert.To(from.Value, typeof(bool));
         public static explicit operator int(Variant from) => (int)StandInConvert.To(from.Value, typeof(int));
         public static explicit operator long(Variant from) => (long)StandInConvert.To(from.Value, typeof(long));
-        public static explicit operator uint(Variant from) => (uint)StandInConvert.To(from.Value, typeof(uint));
-        public static explicit operator ulong(Variant from) => (ulong)StandInConvert.To(from.Value, typeof(ulong));
         public static explicit operator float(Variant from) => (float)StandInConvert.To(from.Value, typeof(float));
         public static explicit operator double(Variant from) => (double)StandInConvert.To(from.Value, typeof(double));
         public static explicit operator string(Variant from) => (string)StandInConvert.To(from.Value, typeof(string));
         public static explicit operator StringName(Variant from) => (StringName)StandInConvert.To(from.Value, typeof(StringName));
         public static explicit operator NodePath(Variant from) => (NodePath)StandInConvert.To(from.Value, typeof(NodePath));
-        public static explicit operator GodotObject(Variant from) => (GodotObject)StandInConvert.To(from.Value, typeof(GodotObject));
-        public static explicit operator Vector2(Variant from) => (Vector2)StandInConvert.To(from.Value, typeof(Vector2));
-        public static explicit operator Vector3(Variant from) => (Vector3)StandInConvert.To(from.Value, typeof(Vector3));
-        public static explicit operator Color(Variant from) => (Color)StandInConvert.To(from.Value, typeof(Color));
-        public static explicit operator Rect2(Variant from) => (Rect2)StandInConvert.To(from.Value, typeof(Rect2));
-        public static explicit operator Callable(Variant from) => (Callable)StandInConvert.To(from.Value, typeof(Callable));
-        public static explicit operator Collections.Array(Variant from) => (Collections.Array)StandInConvert.To(from.Value, typeof(Collections.Array));
         public static explicit operator Collections.Dictionary(Variant from) => (Collections.Dictionary)StandInConvert.To(from.Value, typeof(Collections.Dictionary));
     }
 
@@ -212,7 +192,6 @@ namespace Godot
         }
 
         public bool IsEmpty => _path.Length == 0;
-        public bool IsAbsolute() => _path.StartsWith('/');
 
         public static implicit operator NodePath(string from) => from == null ? null : new NodePath(from);
         public static implicit operator string(NodePath from) => from?._path;

@@ -30,11 +30,6 @@ namespace Godot
             return path;
         }
 
-        public static string LocalizePath(string path) =>
-            path.StartsWith(ResPath) ? "res://" + path[ResPath.Length..].TrimStart('/') : path;
-
-        public static bool HasSetting(string name) => Settings.ContainsKey(name);
-
         public static Variant GetSetting(string name, Variant defaultValue = default) =>
             Settings.TryGetValue(name, out var value) ? value : defaultValue;
 
@@ -145,12 +140,6 @@ namespace Godot
             return Directory.Exists(real) ? new DirAccess(real) : null;
         }
 
-        public static Error MakeDirRecursiveAbsolute(string path)
-        {
-            Directory.CreateDirectory(ProjectSettings.GlobalizePath(path));
-            return Error.Ok;
-        }
-
         /// <summary>Lists the folder's entries without "." and "..".</summary>
         public Error ListDirBegin()
         {
@@ -207,10 +196,6 @@ namespace Godot
 
         public Variant GetValue(string section, string key, Variant @default = default) =>
             _sections.TryGetValue(section, out var keys) && keys.TryGetValue(key, out var value) ? value : @default;
-
-        public bool HasSection(string section) => _sections.ContainsKey(section);
-
-        public bool HasSectionKey(string section, string key) => _sections.TryGetValue(section, out var keys) && keys.ContainsKey(key);
 
         public Error Save(string path)
         {

@@ -20,8 +20,6 @@ namespace Godot
 
         public MultiplayerApi.RpcMode Mode { get; }
         public bool CallLocal { get; init; }
-        public MultiplayerPeer.TransferModeEnum TransferMode { get; init; } = MultiplayerPeer.TransferModeEnum.Reliable;
-        public int TransferChannel { get; init; }
     }
 
     public partial class PacketPeer : RefCounted
@@ -37,19 +35,10 @@ namespace Godot
             Connected = 2,
         }
 
-        public enum TransferModeEnum
-        {
-            Unreliable = 0,
-            UnreliableOrdered = 1,
-            Reliable = 2,
-        }
-
         internal int UniqueId = 1;
         internal ConnectionStatus Status = ConnectionStatus.Disconnected;
 
         public int GetUniqueId() => UniqueId;
-
-        public ConnectionStatus GetConnectionStatus() => Status;
 
         public virtual void Close()
         {
@@ -197,15 +186,11 @@ namespace Godot
             }
         }
 
-        public bool HasMultiplayerPeer() => _peer != null;
-
         public int GetUniqueId() => _peer?.GetUniqueId() ?? 1;
 
         public bool IsServer() => _peer is not ENetMultiplayerPeer enet || enet.IsServerPeer;
 
         public int GetRemoteSenderId() => _sender;
-
-        public int[] GetPeers() => _links.Keys.ToArray();
 
         private void Enqueue(Action action)
         {
@@ -359,7 +344,6 @@ namespace Godot
     {
         public NodePath SpawnPath { get; set; } = new();
         public Callable SpawnFunction { get; set; }
-        public uint SpawnLimit { get; set; }
 
         public Node Spawn(Variant data = default)
         {

@@ -20,8 +20,6 @@ namespace Godot
             RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "Windows"
             : RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? "macOS"
             : "Linux";
-
-        public static bool HasFeature(string tagName) => string.Equals(tagName, GetName(), StringComparison.OrdinalIgnoreCase);
     }
 
     public static class Time
@@ -33,16 +31,10 @@ namespace Godot
         internal static void Reset() => _msec = 0;
 
         public static ulong GetTicksMsec() => (ulong)_msec;
-
-        public static ulong GetTicksUsec() => (ulong)(_msec * 1000.0);
-
-        public static double GetUnixTimeFromSystem() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0;
     }
 
     public partial class InputEvent : Resource
     {
-        public int Device { get; set; }
-
         public virtual bool IsActionPressed(StringName action, bool allowEcho = false, bool exactMatch = false) => false;
 
         public virtual bool IsActionReleased(StringName action, bool exactMatch = false) => false;
@@ -67,14 +59,8 @@ namespace Godot
         public override bool IsPressed() => Pressed;
     }
 
-    public partial class InputEventFromWindow : InputEvent
+    public partial class InputEventScreenTouch : InputEvent
     {
-    }
-
-    public partial class InputEventScreenTouch : InputEventFromWindow
-    {
-        public int Index { get; set; }
-        public Vector2 Position { get; set; }
         public bool Pressed { get; set; }
 
         public override bool IsPressed() => Pressed;
@@ -100,14 +86,6 @@ namespace Godot
             lock (Actions)
             {
                 return Actions.ContainsKey(action);
-            }
-        }
-
-        public static float GetActionStrength(StringName action, bool exactMatch = false)
-        {
-            lock (Actions)
-            {
-                return Actions.GetValueOrDefault(action);
             }
         }
 
@@ -178,11 +156,7 @@ namespace Godot
             Buses.AddRange(names.Where(n => n != "Master").Select(n => (n, false)));
         }
 
-        public static int BusCount => Buses.Count;
-
         public static int GetBusIndex(StringName busName) => Buses.FindIndex(b => b.Name == busName);
-
-        public static StringName GetBusName(int busIdx) => Buses[busIdx].Name;
 
         public static void SetBusMute(int busIdx, bool enable)
         {
@@ -233,13 +207,9 @@ namespace Godot
 
         public static void Print(params object[] what) => Console.Out.WriteLine(Join(what));
 
-        public static void PrintRich(string what) => Console.Out.WriteLine(what);
-
         public static void PrintErr(string what) => Console.Error.WriteLine(what);
 
         public static void PrintErr(params object[] what) => Console.Error.WriteLine(Join(what));
-
-        public static void PrintS(params object[] what) => Console.Out.WriteLine(string.Join(" ", what.Select(Str)));
 
         public static void PushError(string message) => Console.Error.WriteLine("ERROR: " + message);
 
@@ -263,26 +233,6 @@ namespace Godot
             {
                 return from + _random.NextDouble() * (to - from);
             }
-        }
-
-        public static float Randf()
-        {
-            lock (_random)
-            {
-                return (float)_random.NextDouble();
-            }
-        }
-
-        public static uint Randi()
-        {
-            lock (_random)
-            {
-                return (uint)_random.NextInt64(0, uint.MaxValue + 1L);
-            }
-        }
-
-        public static void Randomize()
-        {
         }
     }
 

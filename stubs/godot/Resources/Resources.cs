@@ -12,8 +12,6 @@ namespace Godot
     public partial class Resource : RefCounted
     {
         public string ResourcePath { get; set; } = "";
-        public string ResourceName { get; set; } = "";
-        public bool ResourceLocalToScene { get; set; }
 
         public string GetPath() => ResourcePath;
 
@@ -37,10 +35,6 @@ namespace Godot
         internal Vector2 StandInSize;
 
         public Vector2 GetSize() => StandInSize;
-
-        public int GetWidth() => (int)StandInSize.X;
-
-        public int GetHeight() => (int)StandInSize.Y;
     }
 
     public partial class AudioStream : Resource
@@ -53,18 +47,12 @@ namespace Godot
 
     public partial class ShaderMaterial : Material
     {
-        private readonly Dictionary<StringName, Variant> _parameters = new();
-
-        public void SetShaderParameter(StringName param, Variant value) => _parameters[param] = value;
-
-        public Variant GetShaderParameter(StringName param) => _parameters.GetValueOrDefault(param);
+        public void SetShaderParameter(StringName param, Variant value)
+        {
+        }
     }
 
     public partial class ParticleProcessMaterial : Material
-    {
-    }
-
-    public partial class SpriteFrames : Resource
     {
     }
 
@@ -207,8 +195,6 @@ namespace Godot
         }
 
         private Node _template;
-
-        public bool CanInstantiate() => true;
 
         /// <summary>Keeps a copy of the node and its children; Instantiate then returns a new copy of it.</summary>
         public Error Pack(Node path)

@@ -8,7 +8,6 @@ namespace Godot
     {
         public new class SignalName : Node.SignalName
         {
-            public static readonly StringName Draw = "draw";
             public static readonly StringName VisibilityChanged = "visibility_changed";
         }
 
@@ -30,26 +29,12 @@ namespace Godot
         }
 
         public Color Modulate { get; set; } = new(1, 1, 1);
-        public Color SelfModulate { get; set; } = new(1, 1, 1);
         public int ZIndex { get; set; }
         public Material Material { get; set; }
 
         public void Show() => Visible = true;
 
         public void Hide() => Visible = false;
-
-        public bool IsVisibleInTree()
-        {
-            for (Node n = this; n != null; n = n.GetParent())
-            {
-                if (n is CanvasItem { Visible: false } || n is CanvasLayer { Visible: false })
-                {
-                    return false;
-                }
-            }
-
-            return IsInsideTree();
-        }
 
         public Material GetMaterial() => Material;
 
@@ -116,7 +101,6 @@ namespace Godot
     public partial class CanvasLayer : Node
     {
         public bool Visible { get; set; } = true;
-        public int Layer { get; set; } = 1;
 
         public void Show() => Visible = true;
 
@@ -126,11 +110,8 @@ namespace Godot
     public partial class Sprite2D : Node2D
     {
         private int _hframes = 1;
-        private int _vframes = 1;
 
         public Texture2D Texture { get; set; }
-        public Vector2 Offset { get; set; }
-        public bool Centered { get; set; } = true;
         public int Frame { get; set; }
 
         public int Hframes
@@ -147,37 +128,13 @@ namespace Godot
                 _hframes = value;
             }
         }
-
-        public int Vframes
-        {
-            get => _vframes;
-            set => _vframes = Math.Max(1, value);
-        }
     }
 
     public partial class AnimatedSprite2D : Node2D
     {
-        public SpriteFrames SpriteFrames { get; set; }
-        public StringName Animation { get; set; } = "default";
-        public int Frame { get; set; }
-        private bool _playing;
-
         public void Play(StringName name = null, float customSpeed = 1, bool fromEnd = false)
         {
-            if (name != null && !name.IsEmpty)
-            {
-                Animation = name;
-            }
-
-            _playing = true;
         }
-
-        public void Stop()
-        {
-            _playing = false;
-        }
-
-        public bool IsPlaying() => _playing;
     }
 
     public partial class AnimationMixer : Node
@@ -186,65 +143,35 @@ namespace Godot
 
     public partial class AnimationPlayer : AnimationMixer
     {
-        public StringName CurrentAnimation { get; private set; } = "";
-        private bool _playing;
-
         public void Play(StringName name = null, double customBlend = -1, float customSpeed = 1, bool fromEnd = false)
         {
-            if (name != null && !name.IsEmpty)
-            {
-                CurrentAnimation = name;
-            }
-
-            _playing = true;
         }
-
-        public void Stop(bool keepState = false)
-        {
-            _playing = false;
-        }
-
-        public bool IsPlaying() => _playing;
     }
 
     public partial class GpuParticles2D : Node2D
     {
         public bool Emitting { get; set; }
-        public bool OneShot { get; set; }
         public Material ProcessMaterial { get; set; }
-
-        public void Restart()
-        {
-            Emitting = true;
-        }
     }
 
     public partial class Light2D : Node2D
     {
         public bool Enabled { get; set; } = true;
         public float Energy { get; set; } = 1;
-        public Color Color { get; set; } = new(1, 1, 1);
     }
 
     public partial class PointLight2D : Light2D
     {
         public Vector2 Offset { get; set; }
-        public Texture2D Texture { get; set; }
     }
 
     public partial class Camera2D : Node2D
     {
         public Vector2 Zoom { get; set; } = Vector2.One;
-        public Vector2 Offset { get; set; }
-        public bool Enabled { get; set; } = true;
         public int LimitLeft { get; set; } = -10000000;
         public int LimitTop { get; set; } = -10000000;
         public int LimitRight { get; set; } = 10000000;
         public int LimitBottom { get; set; } = 10000000;
-
-        public void MakeCurrent()
-        {
-        }
     }
 
     public partial class Marker2D : Node2D
@@ -270,7 +197,6 @@ namespace Godot
         public bool Autoplay { get; set; }
         public float VolumeDb { get; set; }
         public float PitchScale { get; set; } = 1;
-        public StringName Bus { get; set; } = "Master";
 
         public bool Playing
         {
@@ -311,8 +237,6 @@ namespace Godot
         {
             _position = toPosition;
         }
-
-        public float GetPlaybackPosition() => _position;
 
         internal override void EngineEnterTree()
         {

@@ -12,7 +12,6 @@ namespace Godot
         public new class SignalName : CanvasItem.SignalName
         {
             public static readonly StringName GuiInput = "gui_input";
-            public static readonly StringName Resized = "resized";
         }
 
         public delegate void GuiInputEventHandler(InputEvent @event);
@@ -24,8 +23,6 @@ namespace Godot
         }
 
         public Vector2 Position { get; set; }
-        public Vector2 Size { get; set; }
-        public Vector2 Scale { get; set; } = Vector2.One;
         public float Rotation { get; set; }
         public Vector2 CustomMinimumSize { get; set; }
 
@@ -41,13 +38,7 @@ namespace Godot
 
         public void AddThemeColorOverride(StringName name, Color color)
         {
-            ThemeColors[name] = color;
         }
-
-        internal System.Collections.Generic.Dictionary<StringName, Color> ThemeColors { get; } = new();
-
-        public Color GetThemeColor(StringName name, StringName themeType = null) =>
-            ThemeColors.TryGetValue(name, out var c) ? c : new Color(1, 1, 1);
     }
 
     public partial class Container : Control
@@ -68,7 +59,6 @@ namespace Godot
 
     public partial class GridContainer : Container
     {
-        public int Columns { get; set; } = 1;
     }
 
     public partial class CenterContainer : Container
@@ -106,15 +96,9 @@ namespace Godot
     public partial class RichTextLabel : Control
     {
         public string Text { get; set; } = "";
-        public bool BbcodeEnabled { get; set; }
     }
 
     public partial class TextEdit : Control
-    {
-        public string Text { get; set; } = "";
-    }
-
-    public partial class LineEdit : Control
     {
         public string Text { get; set; } = "";
     }
@@ -125,8 +109,6 @@ namespace Godot
         {
             public static readonly StringName Pressed = "pressed";
             public static readonly StringName Toggled = "toggled";
-            public static readonly StringName ButtonDown = "button_down";
-            public static readonly StringName ButtonUp = "button_up";
         }
 
         public event Action Pressed
@@ -179,27 +161,18 @@ namespace Godot
             }
         }
 
-        public void SetPressedNoSignal(bool pressed)
-        {
-            _pressed = pressed;
-        }
-
         public bool IsPressed() => _pressed;
     }
 
     public partial class Button : BaseButton
     {
-        public string Text { get; set; } = "";
     }
 
     public partial class TextureButton : BaseButton
     {
         public Texture2D TextureNormal { get; set; }
-        public Texture2D TexturePressed { get; set; }
 
         public void SetTextureNormal(Texture2D texture) => TextureNormal = texture;
-
-        public Texture2D GetTextureNormal() => TextureNormal;
     }
 
     public partial class ButtonGroup : Resource
@@ -279,18 +252,9 @@ namespace Godot
 
     public partial class Slider : Range
     {
-        public new class SignalName : Range.SignalName
-        {
-            public static readonly StringName DragEnded = "drag_ended";
-            public static readonly StringName DragStarted = "drag_started";
-        }
     }
 
     public partial class HSlider : Slider
-    {
-    }
-
-    public partial class ProgressBar : Range
     {
     }
 

@@ -101,8 +101,6 @@ namespace Godot
 
         public bool IsInsideTree() => _tree != null;
 
-        public bool IsNodeReady() => _readied;
-
         public SceneTree GetTree()
         {
             if (_tree == null)
@@ -135,8 +133,6 @@ namespace Godot
 
         public T GetChild<T>(int idx, bool includeInternal = false) where T : class => (T)(object)GetChild(idx, includeInternal);
 
-        public int GetIndex(bool includeInternal = false) => _parent?._children.IndexOf(this) ?? -1;
-
         public NodePath GetPath()
         {
             var parts = new List<string>();
@@ -148,8 +144,6 @@ namespace Godot
             parts.Reverse();
             return "/" + string.Join("/", parts);
         }
-
-        public bool HasNode(NodePath path) => Resolve(path) != null;
 
         public Node GetNode(NodePath path)
         {
@@ -260,16 +254,6 @@ namespace Godot
             {
                 EmitSignal(SignalName.ChildOrderChanged);
                 node.PropagateAfterExit();
-            }
-        }
-
-        public void MoveChild(Node childNode, int toIndex)
-        {
-            _children.Remove(childNode);
-            _children.Insert(toIndex < 0 ? _children.Count : Math.Min(toIndex, _children.Count), childNode);
-            if (_tree != null)
-            {
-                EmitSignal(SignalName.ChildOrderChanged);
             }
         }
 

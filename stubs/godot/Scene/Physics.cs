@@ -19,10 +19,6 @@ namespace Godot
         {
             CollisionMask = value ? CollisionMask | (1u << (layerNumber - 1)) : CollisionMask & ~(1u << (layerNumber - 1));
         }
-
-        public bool GetCollisionLayerValue(int layerNumber) => (CollisionLayer & (1u << (layerNumber - 1))) != 0;
-
-        public bool GetCollisionMaskValue(int layerNumber) => (CollisionMask & (1u << (layerNumber - 1))) != 0;
     }
 
     public partial class PhysicsBody2D : CollisionObject2D
@@ -36,21 +32,17 @@ namespace Godot
     public partial class KinematicCollision2D : RefCounted
     {
         private readonly Vector2 _normal;
-        private readonly GodotObject _collider;
 
         public KinematicCollision2D()
         {
         }
 
-        internal KinematicCollision2D(Vector2 normal, GodotObject collider)
+        internal KinematicCollision2D(Vector2 normal)
         {
             _normal = normal;
-            _collider = collider;
         }
 
         public Vector2 GetNormal() => _normal;
-
-        public GodotObject GetCollider() => _collider;
     }
 
     public partial class CharacterBody2D : PhysicsBody2D
@@ -61,9 +53,9 @@ namespace Godot
         public Vector2 Velocity { get; set; }
 
         /// <summary>Stand-in only: the next MoveAndSlide reports a collision with this normal.</summary>
-        public void StandInQueueSlideCollision(Vector2 normal, GodotObject collider = null)
+        public void StandInQueueSlideCollision(Vector2 normal)
         {
-            _queued.Enqueue(new KinematicCollision2D(normal, collider));
+            _queued.Enqueue(new KinematicCollision2D(normal));
         }
 
         public bool MoveAndSlide()
@@ -82,8 +74,6 @@ namespace Godot
         public int GetSlideCollisionCount() => _slides.Count;
 
         public KinematicCollision2D GetSlideCollision(int slideIdx) => _slides[slideIdx];
-
-        public KinematicCollision2D GetLastSlideCollision() => _slides.Count > 0 ? _slides[^1] : null;
     }
 
     public partial class Area2D : CollisionObject2D
@@ -91,7 +81,6 @@ namespace Godot
         public new class SignalName : CollisionObject2D.SignalName
         {
             public static readonly StringName BodyEntered = "body_entered";
-            public static readonly StringName BodyExited = "body_exited";
         }
 
         public new class PropertyName : CollisionObject2D.PropertyName
@@ -112,14 +101,9 @@ namespace Godot
         public bool Monitorable { get; set; } = true;
     }
 
-    public partial class Shape2D : Resource
-    {
-    }
-
     public partial class CollisionShape2D : Node2D
     {
         public bool Disabled { get; set; }
-        public Shape2D Shape { get; set; }
     }
 
     public partial class CollisionPolygon2D : Node2D

@@ -7,17 +7,9 @@ namespace Godot
 {
     public partial class MainLoop : GodotObject
     {
-        public virtual void _Initialize()
-        {
-        }
-
         public virtual bool _PhysicsProcess(double delta) => false;
 
         public virtual bool _Process(double delta) => false;
-
-        public virtual void _Finalize()
-        {
-        }
     }
 
     public partial class Viewport : Node
@@ -38,7 +30,6 @@ namespace Godot
         private readonly List<Tween> _tweens = new();
         private readonly MultiplayerApi _multiplayer;
         private string _pendingScene;
-        private PackedScene _pendingPacked;
 
         /// <summary>The tree the game was booted into; Time and Input follow it.</summary>
         public static SceneTree Main { get; internal set; }
@@ -87,14 +78,6 @@ namespace Godot
             }
 
             _pendingScene = path;
-            _pendingPacked = null;
-            return Error.Ok;
-        }
-
-        public Error ChangeSceneToPacked(PackedScene packedScene)
-        {
-            _pendingPacked = packedScene;
-            _pendingScene = null;
             return Error.Ok;
         }
 
@@ -205,14 +188,13 @@ namespace Godot
 
         private void ApplySceneChange()
         {
-            if (_pendingScene == null && _pendingPacked == null)
+            if (_pendingScene == null)
             {
                 return;
             }
 
-            var packed = _pendingPacked ?? ResourceLoader.Load<PackedScene>(_pendingScene);
+            var packed = ResourceLoader.Load<PackedScene>(_pendingScene);
             _pendingScene = null;
-            _pendingPacked = null;
             var scene = packed.Instantiate();
             StandIn.SceneChanged(packed.ResourcePath);
             SetScene(scene);

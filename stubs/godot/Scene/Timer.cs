@@ -20,10 +20,6 @@ namespace Godot
         private bool _running;
 
         public double WaitTime { get; set; } = 1.0;
-        public bool OneShot { get; set; }
-        public bool Autostart { get; set; }
-        public bool Paused { get; set; }
-        public double TimeLeft => _running ? _left : 0;
 
         public void Start(double timeSec = -1)
         {
@@ -43,17 +39,9 @@ namespace Godot
 
         public bool IsStopped() => !_running;
 
-        internal override void EngineEnterTree()
-        {
-            if (Autostart && !_running)
-            {
-                Start();
-            }
-        }
-
         internal override void EngineProcess(double delta)
         {
-            if (!_running || Paused)
+            if (!_running)
             {
                 return;
             }
@@ -61,15 +49,7 @@ namespace Godot
             _left -= delta;
             while (_running && _left <= 0)
             {
-                if (OneShot)
-                {
-                    _running = false;
-                }
-                else
-                {
-                    _left += Math.Max(WaitTime, 0.001);
-                }
-
+                _left += Math.Max(WaitTime, 0.001);
                 EmitSignal(SignalName.Timeout);
             }
         }

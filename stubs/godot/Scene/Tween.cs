@@ -26,16 +26,6 @@ namespace Godot
             In, Out, InOut, OutIn,
         }
 
-        public enum TweenProcessMode
-        {
-            Physics, Idle,
-        }
-
-        public enum TweenPauseMode
-        {
-            Bound, Stop, Process,
-        }
-
         public event Action Finished
         {
             add => Connect(SignalName.Finished, Callable.From(value));
@@ -46,7 +36,6 @@ namespace Godot
         private readonly List<List<Tweener>> _steps = new();
         private Node _bound;
         private bool _parallel;
-        private bool _nextParallel;
         private int _loops = 1;
         private int _loopsDone;
         private int _current;
@@ -79,19 +68,6 @@ namespace Godot
             return this;
         }
 
-        public Tween Parallel()
-        {
-            _nextParallel = true;
-            return this;
-        }
-
-        public Tween Chain()
-        {
-            _nextParallel = false;
-            _parallel = false;
-            return this;
-        }
-
         /// <summary>0 loops means endless, as in Godot.</summary>
         public Tween SetLoops(int loops = 0)
         {
@@ -111,13 +87,9 @@ namespace Godot
             return this;
         }
 
-        public Tween SetProcessMode(TweenProcessMode mode) => this;
-
-        public Tween SetPauseMode(TweenPauseMode mode) => this;
-
         private T Append<T>(T tweener) where T : Tweener
         {
-            if (_steps.Count > 0 && (_parallel || _nextParallel))
+            if (_steps.Count > 0 && _parallel)
             {
                 _steps[^1].Add(tweener);
             }
@@ -126,7 +98,6 @@ namespace Godot
                 _steps.Add(new List<Tweener> { tweener });
             }
 
-            _nextParallel = false;
             return tweener;
         }
 
@@ -161,10 +132,6 @@ namespace Godot
         {
             _running = true;
         }
-
-        public bool IsValid() => !_dead;
-
-        public bool IsRunning() => _running && !_dead;
 
         /// <summary>Advances the tween; false once it is finished or killed.</summary>
         internal bool Step(double delta)
@@ -382,12 +349,6 @@ namespace Godot
         {
             _hasFrom = true;
             _from = value;
-            return this;
-        }
-
-        public PropertyTweener FromCurrent()
-        {
-            _hasFrom = false;
             return this;
         }
 
