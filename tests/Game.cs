@@ -61,6 +61,17 @@ public sealed class Game : IDisposable
     /// <summary>Reads a scene member the way the engine's inspector would (exported nodes are private).</summary>
     public static T Get<T>(GodotObject node, string member) => (T)node.Get(member).Obj;
 
+    /// <summary>Waits for the game's background work (Task.Run, HTTP) to reach a state.</summary>
+    public static void Until(Func<bool> done)
+    {
+        var end = DateTime.UtcNow.AddSeconds(10);
+        while (!done())
+        {
+            Assert.True(DateTime.UtcNow < end, "timed out");
+            System.Threading.Thread.Sleep(20);
+        }
+    }
+
     /// <summary>Checks no callback of the game threw while the engine ran it.</summary>
     public static void NoErrors() => Assert.Empty(StandIn.Errors);
 

@@ -166,14 +166,6 @@ public class LanToolTests
         Game.NoErrors();
     }
 
-    private static void Pack(Node root, string path)
-    {
-        root.Name = Path.GetFileNameWithoutExtension(path);
-        var packed = new PackedScene();
-        packed.Pack(root);
-        packed.TakeOverPath(path);
-    }
-
     /// <summary>A folder of .png slices (a PNG header of the given width) with their .import sidecars.</summary>
     private static string Slices(Game game, params (string Name, int Width)[] files)
     {
@@ -198,7 +190,7 @@ public class LanToolTests
         var layout = new TestCar();
         layout.Set("_path", dir);
         layout.Set("_rotation", 0.5f);
-        Pack(layout, "res://preform/car/test_car/TestCar.tscn");
+        Layouts.Pack(layout, "res://preform/car/test_car/TestCar.tscn");
         game.Tree.ChangeSceneToFile("res://preform/car/test_car/TestCar.tscn");
         game.Frames();
 
@@ -283,7 +275,7 @@ public class LanToolTests
             node.Connect(No2Button.SignalName.ButtonPressed, new Callable(layout, $"_on_{button}_button_pressed"), persist);
         }
 
-        Pack(layout, "res://preform/steering_wheel/SteeringWheel.tscn");
+        Layouts.Pack(layout, "res://preform/steering_wheel/SteeringWheel.tscn");
         foreach (var scheme in new[] { 1, 2, 3 })
         {
             UserResource.OptType = scheme;

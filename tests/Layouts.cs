@@ -19,7 +19,8 @@ namespace play_car.tests;
 /// </summary>
 public static class Layouts
 {
-    private static void Pack(Node root, string path)
+    /// <summary>Packs a layout under a scene path, its root named after the scene.</summary>
+    public static void Pack(Node root, string path)
     {
         root.Name = Path.GetFileNameWithoutExtension(path);
         var packed = new PackedScene();

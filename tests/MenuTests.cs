@@ -27,13 +27,6 @@ public class MenuTests
 {
     private static readonly string[] Switches = { "_bgMusic", "_soundEffect", "_vibrate", "_optVibrate" };
 
-    internal static void Pack(Node root, string path)
-    {
-        var packed = new PackedScene();
-        packed.Pack(root);
-        packed.TakeOverPath(path);
-    }
-
     /// <summary>The text of the newest tip on screen.</summary>
     internal static string Tip(Game game) => Game.Get<Label>(Game.Get<VBoxContainer>(
         game.Node<MsgTips>("/root/GlobalManager/MsgTips"), "_vbox").GetChildren().Last(), "_label").Text;
@@ -59,7 +52,7 @@ public class MenuTests
             page.AddChild(button);
         }
 
-        Pack(page, "res://scene/setting/SettingPage.tscn");
+        Layouts.Pack(page, "res://scene/setting/SettingPage.tscn");
         return Open<SettingPage>(game, "_on_setting_pressed");
     }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -105,16 +104,6 @@ public class RaceTests
     private static string[] Ranking(FinishGame finish) => Game.Get<Node>(finish, "_gradeList").GetChildren()
         .OfType<GradeItem>().Select(g => Text(g, "_rank") + " " + Text(g, "_userName")).ToArray();
 
-    private static void Eventually(Func<bool> done)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 10, "the save did not land");
-            Thread.Sleep(20);
-        }
-    }
-
     [Fact]
     public void RaceStartsDrivesAndCountsLapsInOrder()
     {
@@ -191,7 +180,7 @@ public class RaceTests
         // 40 s and a wall hit at speed rank as 41 s: two stars (≤43 s), 30 s for the next.
         var finish = Finish(game, map, 40, 1);
         Assert.Equal(1, Car.CollisionsCount);
-        Eventually(() => data.GetMapBastTime(MapCode.Zero, 1) > 0 && File.Exists(ghost));
+        Game.Until(() => data.GetMapBastTime(MapCode.Zero, 1) > 0 && File.Exists(ghost));
         Assert.InRange(data.GetMapBastTime(MapCode.Zero, 1), 40.9f, 41.2f);
         Assert.Equal("[wave]!!新记录!!", Text(finish, "_title"));
         Assert.Equal("1", Text(finish, "_punishTimeLabel"));
@@ -321,7 +310,7 @@ public class RaceTests
         Finish(game, map, making);
         Assert.Contains(next, data.UnlockMaps);
         Assert.Equal(type == typeof(Map0), data.CarsData.ContainsKey(CarCodes.Jeep));
-        Eventually(() => data.GetMapBastTime(Code(type), map.MaxRoundCount) < making + 0.5);
+        Game.Until(() => data.GetMapBastTime(Code(type), map.MaxRoundCount) < making + 0.5);
         Game.NoErrors();
     }
 }

@@ -42,17 +42,6 @@ public class TapTapTests
         }
     }
 
-    /// <summary>Waits for the game's background work (Task.Run, HTTP) to reach a state.</summary>
-    private static void Until(Func<bool> done)
-    {
-        var end = DateTime.UtcNow.AddSeconds(10);
-        while (!done())
-        {
-            Assert.True(DateTime.UtcNow < end, "timed out");
-            Thread.Sleep(20);
-        }
-    }
-
     private static string Text(string method, object[] args) => $"{method}({string.Join(", ", args)})";
 
     private static string[] Tips(Game game) =>
@@ -181,11 +170,11 @@ public class TapTapTests
         {
             Login(game, players[i]);
             GhostStorage.SaveGhost(new List<GhostFrame>(), MapCode.GiantStoneIsland, 1, CarCodes.Yellow, 60.5f + i, rank, true);
-            Until(() => Calls(game, "TapTapGetAccountInfo").Length == i + 1);
+            Game.Until(() => Calls(game, "TapTapGetAccountInfo").Length == i + 1);
             Assert.Equal(new object[] { rank, 60500f + 1000 * i }, Calls(game, "UpdateLeaderboardScore")[i]);
             var tag = (string)Calls(game, "TapTapGetAccountInfo")[i][0];
             game.TapTap.EmitSignal(TapTapGodot.SignalName.LoginResult, 2, true, Account(players[i], "k-" + players[i]), tag);
-            Until(() => server.File(rank, players[i]) != null);
+            Game.Until(() => server.File(rank, players[i]) != null);
             Assert.Equal(File.ReadAllBytes(ProjectSettings.GlobalizePath(ghost)), server.File(rank, players[i]));
         }
 
@@ -201,7 +190,7 @@ public class TapTapTests
         var ranks = JsonSerializer.Serialize(players.Select(p => new RankItem { userId = p }));
         game.TapTap.EmitSignal(TapTapGodot.SignalName.RankResult, 2, ranks, rank);
         var rival = Path.Combine(folder, FileUtil.Base64UrlEncode("rival") + ".json");
-        Until(() => File.Exists(rival) && new FileInfo(rival).Length == server.File(rank, "rival").Length);
+        Game.Until(() => File.Exists(rival) && new FileInfo(rival).Length == server.File(rank, "rival").Length);
         Thread.Sleep(200);
         Assert.Equal(new[] { rival }, Directory.GetFiles(folder));
         Assert.Equal(server.File(rank, "rival"), File.ReadAllBytes(rival));
@@ -250,7 +239,7 @@ public class TapTapTests
         Game.Press(game.Scene, "_on_ranking_list_pressed");
         Assert.Equal(new object[] { rank, "public" }, Calls(game, "OpenLeaderboardPage").Single());
         Game.Press(game.Scene, "_on_select_map_pressed");
-        Until(() => Calls(game, "GetNearbyScore").Length == 1);
+        Game.Until(() => Calls(game, "GetNearbyScore").Length == 1);
         Assert.Equal(new object[] { rank, 3 }, Calls(game, "GetNearbyScore")[0]);
         game.Frames();
         Assert.IsType<CarList>(game.Scene);
@@ -293,7 +282,7 @@ public class TapTapTests
         Directory.CreateDirectory(ProjectSettings.GlobalizePath($"user://ghost/{map.RankId}"));
         File.WriteAllText(ProjectSettings.GlobalizePath($"user://ghost/{map.RankId}/old.json"), "{}");
         finish.RaceResults(map, 50, 0, ghosts, false, new InputHistory());
-        Until(() => Calls(game, "GetNearbyScore").Length == 1);
+        Game.Until(() => Calls(game, "GetNearbyScore").Length == 1);
         Assert.Equal(new object[] { map.RankId, 3 }, Calls(game, "GetNearbyScore")[0]);
 
         var video = Game.Get<VideoButton>(finish, "_videoButton");

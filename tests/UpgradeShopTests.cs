@@ -45,13 +45,13 @@ public class UpgradeShopTests
         slot.AddChild(center);
         slot.Set("_center", center);
         center.Connect(Node.SignalName.ChildOrderChanged, new Callable(slot, "_on_child_order_changed"), Persist);
-        MenuTests.Pack(slot, "res://preform/ui/car_upgrade/car_part_slot/CarPartSlot.tscn");
+        Layouts.Pack(slot, "res://preform/ui/car_upgrade/car_part_slot/CarPartSlot.tscn");
         var item = new BagPartItem();
         center = new CenterContainer { Name = "Center" };
         item.AddChild(center);
         item.Set("_center", center);
         center.Connect(Node.SignalName.ChildExitingTree, new Callable(item, "_on_child_exiting_tree"), Persist);
-        MenuTests.Pack(item, "res://preform/ui/car_upgrade/bag_part_item/BagPartItem.tscn");
+        Layouts.Pack(item, "res://preform/ui/car_upgrade/bag_part_item/BagPartItem.tscn");
     }
 
     /// <summary>A shop or garage page holding a ShopShelf (PartBox and ShopCarBox under its two VBoxes), an info panel and a CoinBox.</summary>
@@ -70,7 +70,7 @@ public class UpgradeShopTests
         info.Name = info.GetType().Name;
         page.AddChild(info);
         page.AddChild(new CoinBox { Name = "CoinBox" });
-        MenuTests.Pack(page, path);
+        Layouts.Pack(page, path);
     }
 
     private static BasePart[] Parts(Node page) => page.GetNode("ShopShelf/PartShop/PartBox").GetChildren()
