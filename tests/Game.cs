@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Godot;
+using play_car.preform.ui.msg_tips;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -41,6 +42,10 @@ public sealed class Game : IDisposable
     public T Node<T>(string path) where T : class => Tree.Root.GetNode<T>(path);
 
     public TapTapGodot TapTap => Node<TapTapGodot>("/root/TapTap");
+
+    /// <summary>The texts of the tips on screen, oldest first.</summary>
+    public string[] Tips() => Get<VBoxContainer>(Node<MsgTips>("/root/GlobalManager/MsgTips"), "_vbox").GetChildren()
+        .Select(t => Get<Label>(t, "_label").Text).ToArray();
 
     public void Frames(int count = 1)
     {

@@ -20,6 +20,7 @@ using play_car.preform.map.map_5;
 using play_car.preform.map.map_prop.fireworks;
 using play_car.preform.map.map_snow;
 using play_car.preform.page.finish_game;
+using play_car.preform.page.finish_game.reward_item;
 using play_car.preform.parts.car_parts;
 using play_car.preform.parts.car_parts.air_filter;
 using play_car.preform.parts.car_parts.no2_pump;
@@ -39,30 +40,12 @@ public class GhostPropTests
     private static void Wire(GodotObject from, StringName signal, GodotObject to, string handler) =>
         from.Connect(signal, new Callable(to, handler), (uint)GodotObject.ConnectFlags.Persist);
 
-    /// <summary>Packs the cars and map T, chooses them as MapList and CarCardInfo do and opens GameScene.</summary>
-    private static T Race<T>(Game game, Action<T> extra = null) where T : BaseMap, new()
-    {
-        Layouts.Cars();
-        Layouts.Map(3, extra);
-        var data = GlobalManager.GameDataNode;
-        data.SelectMap = GD.Load<PackedScene>(MapsData.AllMaps.Values.Single(m => m.MapPath.EndsWith($"/{typeof(T).Name}.tscn")).MapPath);
-        data.PlayCar = GD.Load<PackedScene>(CarsData.GetCarDataByCode(CarCodes.Yellow).CarNodePath);
-        return Again<T>(game);
-    }
-
+    /// <summary>Opens GameScene again on the chosen map and car.</summary>
     private static T Again<T>(Game game)
     {
         game.Tree.ChangeSceneToFile("res://scene/game/GameScene.tscn");
         game.Frames();
         return (T)(object)game.Scene.GetChild(0);
-    }
-
-    private static void Cross(Node map, params int[] points)
-    {
-        foreach (var point in points)
-        {
-            map.GetNode($"CheckPoint/{point}").EmitSignal(Area2D.SignalName.BodyEntered, Car);
-        }
     }
 
     /// <summary>The ghost file once the worker has written one that passes done.</summary>
@@ -88,13 +71,13 @@ public class GhostPropTests
     public void TheNextRaceLoadsTheGhostsThatFollowTheirFrames()
     {
         using var game = new Game();
-        var map = Race<Map5>(game);
+        var map = Layouts.Race<Map5>(game);
         Assert.Empty(map.GetChildren().OfType<GhostCar>());
         game.Seconds(4.5);
-        Cross(map, 1);
+        Layouts.Cross(map, 1);
         Assert.True(map.GetNode<Fireworks>("Prop/Fireworks").Emitting);
-        game.Seconds(2);
-        Cross(map, 2, 3, 1);
+        game.Seconds(4);
+        Layouts.Cross(map, 2, 3, 1);
         var own = Path.Combine(game.UserDir, "ghosts_Five_1.json");
         var first = Saved(own, g => g.Frames.Count > 10);
 
@@ -109,27 +92,41 @@ public class GhostPropTests
         map = Again<Map5>(game);
         var ghosts = map.GetChildren().OfType<GhostCar>().ToList();
         Assert.Equal(2, ghosts.Count);
-        Assert.Equal(2, Game.Get<SubViewport>(map.GetNode("NavigationMap"), "_sub").GetChildCount());
+        var tags = Game.Get<SubViewport>(map.GetNode("NavigationMap"), "_sub").GetChildren().Cast<Node2D>().ToList();
+        Assert.Equal(2, tags.Count);
         var timer = map.GetNode<CarInfoPanel>("CarInfoPanel").GameTimer;
         var stack = Game.Get<SpriteStack>(ghosts[0], "_spriteStack");
-        foreach (var (time, x, y, rotation) in new[] { (0.5f, 10f, 20f, 0f), (1.25f, 35f, 32.5f, 0.25f), (9f, 110f, 70f, 1f) })
-        {
-            timer.SetTime(time);
-            game.Frames();
-            Assert.Equal(new Vector2(x, y), ghosts[0].GlobalPosition);
-            Assert.Equal(rotation, stack.StackRotation, 4);
-        }
 
-        Assert.Equal(first.Frames[^1].GetPosition(), ghosts[1].GlobalPosition);
+        // The countdown holds the race time at 0, where the recording began: each ghost stands on its first frame.
+        game.Frames(2);
+        Assert.Equal(new Vector2(10, 20), ghosts[0].GlobalPosition);
+        Assert.Equal(first.Frames[0].GetPosition(), ghosts[1].GlobalPosition);
+        Assert.All(tags, t => Assert.True(t.Position.IsFinite()));
 
-        // A run slower than the best time still replaces the loaded ghost it beats.
+        // Then each follows its frames by the race time: before, between (1 to 2 s) and after them.
+        game.Seconds(4.5);
+        Assert.Equal(new Vector2(10, 20), ghosts[0].GlobalPosition);
+        game.Seconds(0.75);
+        var share = timer.GetTime() - 1;
+        Assert.InRange(share, 0.1f, 0.9f);
+        Assert.Equal(10 + 100 * share, ghosts[0].GlobalPosition.X, 2);
+        Assert.Equal(20 + 50 * share, ghosts[0].GlobalPosition.Y, 2);
+        Assert.Equal(share, stack.StackRotation, 2);
+        game.Seconds(1.25);
+        Assert.Equal(new Vector2(110, 70), ghosts[0].GlobalPosition);
+        Assert.Equal(1, stack.StackRotation, 4);
+
+        // A run slower than the best time still replaces the loaded ghost it beats, and ranks
+        // second of three: 3 for the one racer behind.
         GlobalManager.ResourceNode.UpdateMapBastTime(MapCode.Five, 1, 0.5f);
-        game.Seconds(5);
-        Cross(map, 1, 2, 3, 1);
+        Layouts.Cross(map, 1, 2, 3, 1);
         Saved(own, g => g.Date < first.Date);
+        var finish = map.GetChildren().OfType<FinishGame>().Single();
+        var row = Game.Get<Node>(finish, "_rewardList").GetChildren().OfType<RewardItem>().Single(r => r.GetRewardName() == "排名");
+        Assert.Equal((3, 2), (row.GetReward(), row.GetCount()));
 
         UserResource.Ghost = false;
-        Game.Press(map.GetChildren().OfType<FinishGame>().Single(), "_on_try_agan_pressed");
+        Game.Press(finish, "_on_try_agan_pressed");
         game.Frames(2);
         Assert.DoesNotContain(ghosts, GodotObject.IsInstanceValid);
         Assert.Equal(new Vector2(10, 20), Assert.Single(map.GetChildren().OfType<GhostCar>()).GlobalPosition);
@@ -146,7 +143,7 @@ public class GhostPropTests
     public void Map0CornerLightsLeadTheCarLightByLightAndTheLastFinishes()
     {
         using var game = new Game();
-        var map = Race<Map0>(game, m =>
+        var map = Layouts.Race<Map0>(game, m =>
         {
             var conner = new Node2D { Name = "Conner" };
             for (var i = 0; i < 3; i++)
@@ -180,7 +177,7 @@ public class GhostPropTests
     public void SlopeJumpsPortalMovesAndTireSoundsForTheCar()
     {
         using var game = new Game();
-        var map = Race<Map5>(game, m =>
+        var map = Layouts.Race<Map5>(game, m =>
         {
             var slope = new Slope { Name = "Slope" };
             Wire(slope, Area2D.SignalName.BodyEntered, slope, "_on_body_entered");
@@ -230,7 +227,7 @@ public class GhostPropTests
     public void RainAndSnowAddTheirOverlayAndLowerGrip()
     {
         using var game = new Game();
-        Race<Map1>(game);
+        Layouts.Race<Map1>(game);
         Assert.Equal(0.018f, Car.TempDriftFactor, 5);
         Assert.Single(Car.CarCamera.GetCamera.GetChildren().OfType<ColorRect>(), r => r.Name == "WeatherRain");
 
@@ -250,9 +247,7 @@ public class GhostPropTests
         part.AddChild(timer);
         part.Set("_timer", timer);
         Wire(timer, Timer.SignalName.Timeout, part, "_on_timer_timeout");
-        var packed = new PackedScene();
-        packed.Pack(part);
-        packed.TakeOverPath(PartsData.GetPartDataByCode(code).NodePath);
+        Layouts.Pack(part, PartsData.GetPartDataByCode(code).NodePath);
     }
 
     [Fact]
@@ -264,7 +259,7 @@ public class GhostPropTests
         var parts = GlobalManager.ResourceNode.GetUserData().CarsData[CarCodes.Yellow];
         parts.Add(PartCode.AirFilter);
         parts.Add(PartCode.No2Create);
-        var map = Race<Map5>(game);
+        var map = Layouts.Race<Map5>(game);
         var car = Car;
         var pump = Game.Get<Timer>(car.GetChildren().OfType<No2Pump>().Single(), "_timer");
         Assert.Single(car.GetChildren().OfType<AirFilter>());
@@ -276,7 +271,7 @@ public class GhostPropTests
             Assert.Equal(no2 + more, car.No2, 3);
         }
 
-        Cross(map, 1, 2, 3, 1);
+        Layouts.Cross(map, 1, 2, 3, 1);
         Assert.True(pump.IsStopped());
         Game.Press(map.GetChildren().OfType<FinishGame>().Single(), "_on_replay_pressed");
         game.Seconds(8);

@@ -88,6 +88,26 @@ public class LanToolTests
 
     private static string Tips(ServerPage page) => Game.Get<Label>(page, "_tipsLabel").Text;
 
+    /// <summary>What the game prints, to its output and its errors, while action runs.</summary>
+    private static string Printed(Action action)
+    {
+        var (output, error) = (Console.Out, Console.Error);
+        var log = new StringWriter();
+        Console.SetOut(log);
+        Console.SetError(log);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(output);
+            Console.SetError(error);
+        }
+
+        return log.ToString();
+    }
+
     private static int CreateRoom(ServerPage page)
     {
         Game.Press(page, "_on_create_room_pressed");
@@ -105,8 +125,20 @@ public class LanToolTests
         Assert.False(Game.Get<VBoxContainer>(host, "_buttons").Visible);
         Assert.True(Game.Get<Button>(host, "_readyButton").Visible);
 
+        // The host is ready before anyone joins.
+        Game.Press(host, "_on_ready_button_pressed");
+        Assert.True(host.Visible);
+
+        // The room's port at an address that is not this machine's reaches no room.
         var other = new Peer();
-        Game.Get<TextEdit>(other.Page, "_address").Text = $"127.0.0.1:{port}";
+        var address = Game.Get<TextEdit>(other.Page, "_address");
+        address.Text = $"203.0.113.50:{port}";
+        other.Press("_on_join_room_pressed");
+        Assert.Contains("连接服务器失败", Printed(() => other.Frames(game, 2)));
+        Assert.True(Game.Get<VBoxContainer>(other.Page, "_buttons").Visible);
+        Assert.Null(game.Tree.Root.GetNodeOrNull(Cars));
+
+        address.Text = $"127.0.0.1:{port}";
         other.Press("_on_join_room_pressed");
         other.Frames(game, 2);
         Assert.Equal("加入房间成功", Tips(other.Page));
@@ -115,20 +147,20 @@ public class LanToolTests
         var otherCars = other.Tree.Root.GetNode<MultiplayerSpawner>(Cars);
         Assert.Empty(hostCars.GetChildren());
 
-        Game.Press(host, "_on_ready_button_pressed");
-        Assert.False(host.Visible);
-        other.Frames(game);
+        // The joined player's ready reaches the host, which spawns a car per player and begins.
+        other.Press("_on_ready_button_pressed");
+        other.Frames(game, 2);
         var names = new[] { "Player_1", $"Player_{other.Id}" };
         Assert.Equal(names, hostCars.GetChildren().Select(n => (string)n.Name));
         Assert.Equal(names, otherCars.GetChildren().Select(n => (string)n.Name));
+        Assert.False(host.Visible);
         Assert.False(other.Page.Visible);
 
-        // Each side steers its own car; the other's has no SteeringWheel, and the game's own input
-        // step then throws for it every physics frame (CarHandleUtil.CarInputControlled).
+        // Each side steers only its own car.
         Assert.Equal(new[] { true, false }, hostCars.GetChildren().Select(c => ((BaseCars)c).SteeringWheel != null));
         Assert.Equal(new[] { false, true }, otherCars.GetChildren().Select(c => ((BaseCars)c).SteeringWheel != null));
-        other.Frames(game);
-        Assert.Equal(new[] { $"Player_{other.Id}", "Player_1" }, StandIn.Errors.Select(e => Regex.Match(e, @"^(\w+)\._PhysicsProcess: System\.NullReferenceException").Groups[1].Value).Distinct());
+        other.Frames(game, 10);
+        Game.NoErrors();
     }
 
     [Theory]
@@ -138,13 +170,10 @@ public class LanToolTests
     [InlineData("127.0.0.1:70000", "端口错误")]
     public void JoinBoxRefusesABadAddressBeforeConnecting(string address, string refusal)
     {
-        var log = new StringWriter();
-        Console.SetOut(log);
         using var game = new Game(scene: Lobby);
         var page = (ServerPage)game.Scene;
         Game.Get<TextEdit>(page, "_address").Text = address;
-        Game.Press(page, "_on_join_room_pressed");
-        Assert.EndsWith(refusal + "\n", log.ToString());
+        Assert.Equal(refusal + "\n", Printed(() => Game.Press(page, "_on_join_room_pressed")));
         Assert.Null(page.Multiplayer.MultiplayerPeer);
         Assert.True(Game.Get<VBoxContainer>(page, "_buttons").Visible);
         Game.NoErrors();
@@ -205,11 +234,15 @@ public class LanToolTests
     public void CarSpritesSpinsItsStackWhoseLayersStepTheirFrames()
     {
         using var game = new Game();
-        var cars = GD.Load<PackedScene>("res://preform/car/stack/CarSprites.tscn").Instantiate<CarSprites>();
-        var stack = Game.Get<SpriteStack>(cars, "_spriteStack");
-        // Nothing in the code gives a CarSprites stack its layers (only a car's _Ready calls Init).
-        stack.Init(Slices(game, ("0.png", 128), ("1.png", 32)), 32);
-        game.Scene.AddChild(cars);
+        var layout = new CarSprites();
+        var slices = new SpriteStack { Name = "SpriteStack" };
+        slices.Set("ResourcePath", Slices(game, ("0.png", 128), ("1.png", 32)));
+        layout.AddChild(slices);
+        layout.Set("_spriteStack", slices);
+        Layouts.Pack(layout, "res://preform/car/stack/CarSprites.tscn");
+        game.Tree.ChangeSceneToFile("res://preform/car/stack/CarSprites.tscn");
+        game.Frames();
+        var stack = Game.Get<SpriteStack>(game.Scene, "_spriteStack");
         var (animated, still) = (stack.GetSprites()[0], stack.GetSprites()[1]);
         var frames = new System.Collections.Generic.List<int>();
         for (var i = 0; i < 60; i++)

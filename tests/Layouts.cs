@@ -2,12 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using Godot;
+using play_car.global_node;
 using play_car.preform.car;
 using play_car.preform.car.smoke;
 using play_car.preform.map;
 using play_car.preform.map.map_prop.fireworks;
 using play_car.preform.map.map_prop.traffic_light;
 using play_car.preform.sprite_stack;
+using play_car.scene.map_list.min_map;
 using play_car.vo;
 
 namespace play_car.tests;
@@ -78,5 +80,35 @@ public static class Layouts
         var path = MapsData.AllMaps.Values.Single(m => Path.GetFileNameWithoutExtension(m.MapPath) == typeof(T).Name).MapPath;
         Pack(map, path);
         return map;
+    }
+
+    /// <summary>
+    /// Packs the cars and map T (with extra), then from the main menu chooses T in MapList and the
+    /// first car in CarList and presses start, as a player does.
+    /// </summary>
+    public static T Race<T>(Game game, Action<T> extra = null) where T : BaseMap, new()
+    {
+        Cars();
+        Map(3, extra);
+        var code = MapsData.AllMaps.Values.Single(m => m.MapPath.EndsWith("/" + typeof(T).Name + ".tscn")).MapCode;
+        GlobalManager.ResourceNode.GetUserData().UnlockMaps.Add(code);
+        Game.Press(game.Scene, "_on_start_game_pressed");
+        game.Frames();
+        var tile = Game.Get<Node>(game.Scene, "_box").GetChildren().OfType<MinMap>().Single(m => m.Data.MapCode == code);
+        Game.Press(tile, "_on_gui_input", Game.Click);
+        Game.Press(game.Scene, "_on_select_map_pressed");
+        game.Frames();
+        Game.Press(Game.Get<Node>(game.Scene, "_carInfo"), "_on_start_game_pressed");
+        game.Frames();
+        return game.Scene.GetChildren().OfType<T>().Single();
+    }
+
+    /// <summary>Plays the physics engine: the player's car enters these checkpoints of the map in turn.</summary>
+    public static void Cross(Node map, params int[] checkpoints)
+    {
+        foreach (var point in checkpoints)
+        {
+            map.GetNode($"CheckPoint/{point}").EmitSignal(Area2D.SignalName.BodyEntered, GlobalManager.GameDataNode.PlayerCar);
+        }
     }
 }

@@ -5,7 +5,6 @@ using play_car.preform.car;
 using play_car.preform.car.skidmark;
 using play_car.preform.map.map_0;
 using play_car.preform.ui.car_card;
-using play_car.preform.ui.msg_tips;
 using play_car.preform.ui.select_car_page.car_card_info;
 using play_car.preform.ui.util.switch_button;
 using play_car.scene.car_list;
@@ -26,10 +25,6 @@ namespace play_car.tests;
 public class MenuTests
 {
     private static readonly string[] Switches = { "_bgMusic", "_soundEffect", "_vibrate", "_optVibrate" };
-
-    /// <summary>The text of the newest tip on screen.</summary>
-    internal static string Tip(Game game) => Game.Get<Label>(Game.Get<VBoxContainer>(
-        game.Node<MsgTips>("/root/GlobalManager/MsgTips"), "_vbox").GetChildren().Last(), "_label").Text;
 
     /// <summary>Presses a menu button of the current scene and lets the scene change happen.</summary>
     internal static T Open<T>(Game game, string button) where T : Node
@@ -99,9 +94,10 @@ public class MenuTests
         var page = game.Scene;
         Game.Press(page, "_on_button_pressed");
         var brake = page.GetChildren().OfType<BrakeSetting>().Single();
+        Input.StandInSetGravity(new Vector3(1.25f, -9.5f, 0));
         game.Frames();
-        Assert.Equal("0.000", Game.Get<Label>(brake, "_labelX").Text);
-        Assert.Equal("0.000", Game.Get<Label>(brake, "_labelY").Text);
+        Assert.Equal("1.250", Game.Get<Label>(brake, "_labelX").Text);
+        Assert.Equal("-9.500", Game.Get<Label>(brake, "_labelY").Text);
         Game.Press(brake, "_on_close_button_pressed");
         game.Frames();
         Assert.False(GodotObject.IsInstanceValid(brake));
@@ -134,7 +130,8 @@ public class MenuTests
         var list = Open<MapList>(game, "_on_start_game_pressed");
         var maps = Game.Get<VBoxContainer>(list, "_box").GetChildren().Cast<MinMap>().ToList();
         Assert.Equal(MapsData.AllMaps.Keys, maps.Select(m => m.Data.MapCode));
-        Assert.Equal(maps.Select(m => m.Data.MapCode != MapCode.RainyRunway), maps.Select(m => Game.Get<ColorRect>(m, "_lock").Visible));
+        // A new save holds the training camp unlocked.
+        Assert.Equal(maps.Select(m => m.Data.MapCode is not (MapCode.Zero or MapCode.RainyRunway)), maps.Select(m => Game.Get<ColorRect>(m, "_lock").Visible));
         Assert.Equal(maps.Select(m => m.Data.MapCode == MapCode.Desert ? Colors.Yellow : Colors.White),
             maps.Select(m => Game.Get<PanelContainer>(m, "_mapPanel").Modulate));
         Assert.Equal("最佳：无", Game.Get<Label>(list, "_bastTime").Text);
@@ -159,10 +156,13 @@ public class MenuTests
         Assert.False((bool)config.GetValue("settings", "Enemy"));
 
         Game.Press(list, "_on_ranking_list_pressed");
-        Assert.Equal("该地图没有排行榜", Tip(game));
+        Assert.Equal("该地图没有排行榜", game.Tips().Last());
 
+        // The training camp can be chosen again after another map.
+        Game.Press(maps.Single(m => m.Data.MapCode == MapCode.Zero), "_on_gui_input", Game.Click);
+        Assert.Equal("地图: " + MapsData.AllMaps[MapCode.Zero].MapName, Game.Get<Label>(list, "_mapName").Text);
         Game.Press(list, "_on_select_map_pressed");
-        Assert.Equal(MapsData.AllMaps[MapCode.RainyRunway].MapPath, GlobalManager.GameDataNode.SelectMap.ResourcePath);
+        Assert.Equal(MapsData.AllMaps[MapCode.Zero].MapPath, GlobalManager.GameDataNode.SelectMap.ResourcePath);
         game.Frames();
         Assert.IsType<CarList>(game.Scene);
         Game.NoErrors();
@@ -190,9 +190,9 @@ public class MenuTests
 
         Assert.False(Game.Get<HBoxContainer>(list, "_pageChangeButton").Visible);
         Game.Press(list, "_on_page_sub_pressed");
-        Assert.Equal("已是第一页", Tip(game));
+        Assert.Equal("已是第一页", game.Tips().Last());
         Game.Press(list, "_on_page_add_pressed");
-        Assert.Equal("已是最后一页", Tip(game));
+        Assert.Equal("已是最后一页", game.Tips().Last());
 
         Game.Press(cards[1], "_on_gui_input", Game.Click);
         Assert.Equal(new[] { false, true }, cards.Take(2).Select(c => c.SelectedSprite.Visible));

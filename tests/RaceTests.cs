@@ -19,7 +19,7 @@ using play_car.preform.page.finish_game;
 using play_car.preform.page.finish_game.reward_item;
 using play_car.preform.page.finish_game.grade_item;
 using play_car.preform.page.pause_page;
-using play_car.scene.map_list.min_map;
+using play_car.scene.setting;
 using play_car.vo;
 using play_car.vo.user_data;
 using Xunit;
@@ -33,24 +33,6 @@ public class RaceTests
 
     private static BaseCars Car => State.PlayerCar;
 
-    /// <summary>Chooses the map of class <paramref name="type"/> and the first car, and presses start.</summary>
-    private static BaseMap Race(Game game, Type type)
-    {
-        Layouts.Cars();
-        typeof(Layouts).GetMethod(nameof(Layouts.Map))!.MakeGenericMethod(type).Invoke(null, new object[] { 3, null });
-        var code = Code(type);
-        GlobalManager.ResourceNode.GetUserData().UnlockMaps.Add(code);
-        Game.Press(game.Scene, "_on_start_game_pressed");
-        game.Frames();
-        var tile = Game.Get<Node>(game.Scene, "_box").GetChildren().OfType<MinMap>().Single(m => m.Data.MapCode == code);
-        Game.Press(tile, "_on_gui_input", Game.Click);
-        Game.Press(game.Scene, "_on_select_map_pressed");
-        game.Frames();
-        Game.Press(Game.Get<Node>(game.Scene, "_carInfo"), "_on_start_game_pressed");
-        game.Frames();
-        return game.Scene.GetChildren().OfType<BaseMap>().Single();
-    }
-
     private static MapCode Code(Type type) => MapsData.AllMaps.Values.Single(m => m.MapPath.EndsWith("/" + type.Name + ".tscn")).MapCode;
 
     private static void Start(Game game)
@@ -61,15 +43,6 @@ public class RaceTests
         }
 
         Assert.Equal(GameState.Start, State.State);
-    }
-
-    /// <summary>Plays the physics engine: the car enters these checkpoints in turn.</summary>
-    private static void Cross(BaseMap map, params string[] checkpoints)
-    {
-        foreach (var name in checkpoints)
-        {
-            map.GetNode<Area2D>("CheckPoint/" + name).EmitSignal(Area2D.SignalName.BodyEntered, Car);
-        }
     }
 
     /// <summary>Races for about <paramref name="seconds"/> with some wall hits, then drives every lap.</summary>
@@ -84,10 +57,10 @@ public class RaceTests
         }
 
         game.Seconds(seconds - 1 - hits * 0.6);
-        Cross(map, "1");
+        Layouts.Cross(map, 1);
         for (var lap = 0; lap < map.MaxRoundCount; lap++)
         {
-            Cross(map, "2", "3", "1");
+            Layouts.Cross(map, 2, 3, 1);
         }
 
         Assert.Equal(GameState.Over, State.State);
@@ -104,14 +77,55 @@ public class RaceTests
     private static string[] Ranking(FinishGame finish) => Game.Get<Node>(finish, "_gradeList").GetChildren()
         .OfType<GradeItem>().Select(g => Text(g, "_rank") + " " + Text(g, "_userName")).ToArray();
 
-    [Fact]
-    public void RaceStartsDrivesAndCountsLapsInOrder()
+    /// <summary>Drives with the saved steering scheme: 1 the arrows, 2 the arrows and the nitro key, 3 the wheel's tilt and nitro button.</summary>
+    [Theory]
+    [InlineData(1)]
+    [InlineData(2)]
+    [InlineData(3)]
+    public void RaceStartsDrivesAndCountsLapsInOrder(int scheme)
     {
         using var game = new Game();
-        var map = Race(game, typeof(Map1));
+        GlobalManager.ResourceNode.SaveUserSetting(new() { { UserSettingData.OptType, scheme } });
+        var map = Layouts.Race<Map1>(game);
         var car = Car;
         var panel = map.GetChildren().OfType<CarInfoPanel>().Single();
-        Assert.IsType<Map1>(map);
+        void Key(string action, bool on)
+        {
+            if (on)
+            {
+                Input.ActionPress(action);
+            }
+            else
+            {
+                Input.ActionRelease(action);
+            }
+        }
+
+        void Nitro(bool on)
+        {
+            if (scheme == 3)
+            {
+                Game.Press(car.SteeringWheel, "_on_no2_button_pressed", on);
+                return;
+            }
+
+            foreach (var action in scheme == 1 ? new[] { "left", "right" } : new[] { "no2" })
+            {
+                Key(action, on);
+            }
+        }
+
+        void Right(bool on)
+        {
+            if (scheme == 3)
+            {
+                Input.StandInSetGravity(new Vector3(on ? 2.5f : 0, 0, 0));
+                return;
+            }
+
+            Key("right", on);
+        }
+
         Assert.Same(map, car.GetParent());
         Assert.Single(map.GetChildren().OfType<CarCamera>());
         Assert.Single(map.GetChildren().OfType<NavigationMap>());
@@ -134,36 +148,37 @@ public class RaceTests
         Assert.InRange(car.Velocity.X, -0.01f, 0.01f);
         Assert.True(car.Position.Y > 300);
 
-        // Both arrows burn nitro and lift the speed cap.
+        // Nitro burns and lifts the speed cap.
         var no2 = car.No2;
-        Input.ActionPress("left");
-        Input.ActionPress("right");
+        Nitro(true);
         game.Seconds(0.3);
         Assert.True(car.No2 < no2);
         Assert.Equal(car.No2Strength, car.SpeedInc);
         Assert.True(car.Velocity.Length() > car.MaxSpeed);
 
-        // Right alone steers; the drift that follows fills the nitro.
-        Input.ActionRelease("left");
+        // Right alone steers (the wheel at most half as hard); the drift that follows fills the nitro.
+        Nitro(false);
+        Right(true);
         no2 = car.No2;
         game.Seconds(1);
-        Input.ActionRelease("right");
+        Right(false);
         Assert.Equal(1, car.SpeedInc);
-        Assert.True(car.SteeringInput > 0.9f);
+        Assert.InRange(car.SteeringInput, scheme == 3 ? 0.45f : 0.9f, scheme == 3 ? 0.5f : 1f);
         Assert.True(car.Stack.StackRotation > Mathf.Pi / 2 + 1);
         Assert.True(car.Velocity.X < -10);
         Assert.True(car.No2 > no2);
-        Assert.Contains(car.CarUtil.History.HistoryInput, f => f.Left && f.Right);
-        Assert.Contains(car.CarUtil.History.HistoryInput, f => !f.Left && f.Right);
+        // Replays read both arrows as nitro, and the arrows alone as steering.
+        Assert.Equal(scheme == 1, car.CarUtil.History.HistoryInput.Any(f => f.Left && f.Right));
+        Assert.Equal(scheme != 3, car.CarUtil.History.HistoryInput.Any(f => !f.Left && f.Right));
 
         // Only the next checkpoint in order counts; the start line opens lap 1.
         var rounds = Game.Get<Label>(panel, "_roundCount");
         Assert.Equal("圈数:0/3", rounds.Text);
-        Cross(map, "2");
+        Layouts.Cross(map, 2);
         Assert.Equal("圈数:0/3", rounds.Text);
-        Cross(map, "1", "3", "1");
+        Layouts.Cross(map, 1, 3, 1);
         Assert.Equal("圈数:1/3", rounds.Text);
-        Cross(map, "2", "3", "1");
+        Layouts.Cross(map, 2, 3, 1);
         Assert.Equal("圈数:2/3", rounds.Text);
         Assert.Equal(GameState.Start, State.State);
         Game.NoErrors();
@@ -173,7 +188,7 @@ public class RaceTests
     public void FinishSavesTheBestTimeAndGhostAndPaysTheResults()
     {
         using var game = new Game();
-        var map = Race(game, typeof(Map0));
+        var map = Layouts.Race<Map0>(game);
         var data = GlobalManager.ResourceNode.GetUserData();
         var ghost = Path.Combine(game.UserDir, "ghosts_Zero_1.json");
 
@@ -211,7 +226,7 @@ public class RaceTests
     public void RunningOutOfTimeEndsTheRaceWithNothingPaidOrSaved()
     {
         using var game = new Game();
-        var map = Race(game, typeof(Map3));
+        var map = Layouts.Race<Map3>(game);
         Start(game);
         game.Seconds(59.5);
         Assert.Equal(GameState.Start, State.State);
@@ -233,7 +248,7 @@ public class RaceTests
     public void PauseReplayAndHome()
     {
         using var game = new Game();
-        var map = Race(game, typeof(Map0));
+        var map = Layouts.Race<Map0>(game);
         var car = Car;
         var panel = map.GetChildren().OfType<CarInfoPanel>().Single();
         Start(game);
@@ -300,7 +315,7 @@ public class RaceTests
     public void EachMapUnlocksByItsRule(Type type, double missing, int hits, double making, MapCode next)
     {
         using var game = new Game();
-        var map = Race(game, type);
+        var map = (BaseMap)typeof(Layouts).GetMethod(nameof(Layouts.Race))!.MakeGenericMethod(type).Invoke(null, new object[] { game, null });
         var data = GlobalManager.ResourceNode.GetUserData();
         var finish = Finish(game, map, missing, hits);
         Assert.DoesNotContain(next, data.UnlockMaps);

@@ -89,13 +89,12 @@ public class StartTests
         GlobalManager.MsgTips("note", false, 3);
         Assert.True(audio.NotifySound.Playing);
 
-        var tips = box.GetChildren().OfType<TipsItem>().ToList();
-        Assert.Equal(new[] { "warn", "unlock", "note" }, tips.Select(t => Game.Get<Label>(t, "_label").Text));
+        Assert.All(box.GetChildren(), t => Assert.IsType<TipsItem>(t));
+        Assert.Equal(new[] { "warn", "unlock", "note" }, game.Tips());
         game.Seconds(2.6);
-        Assert.Single(box.GetChildren());
-        Assert.Equal("note", Game.Get<Label>(box.GetChild(0), "_label").Text);
+        Assert.Equal(new[] { "note" }, game.Tips());
         game.Seconds(2);
-        Assert.Empty(box.GetChildren());
+        Assert.Empty(game.Tips());
         Game.NoErrors();
     }
 

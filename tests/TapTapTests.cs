@@ -11,7 +11,6 @@ using play_car.preform.car;
 using play_car.preform.map.map_0;
 using play_car.preform.page.finish_game;
 using play_car.preform.page.finish_game.video_reward;
-using play_car.preform.ui.msg_tips;
 using play_car.scene.car_list;
 using play_car.scene.login;
 using play_car.scene.map_list;
@@ -43,10 +42,6 @@ public class TapTapTests
     }
 
     private static string Text(string method, object[] args) => $"{method}({string.Join(", ", args)})";
-
-    private static string[] Tips(Game game) =>
-        Game.Get<VBoxContainer>(game.Node<MsgTips>("/root/GlobalManager/MsgTips"), "_vbox").GetChildren()
-            .Select(t => Game.Get<Label>(t, "_label").Text).ToArray();
 
     private static string Account(string openId, string kid = "") =>
         JsonSerializer.Serialize(new TapTapUserInfo { name = "N" + openId, openId = openId, kid = kid, macKey = "m" });
@@ -105,11 +100,20 @@ public class TapTapTests
         Cloud(game, 2, "[{\"uuid\":\"c1\",\"fileId\":\"f1\"}]");
         Assert.Equal(new object[] { "c1", "f1" }, Calls(game, "DownloadCloudSave").Single());
         var cloud = new UserData { GoldCoin = 500, Version = resource.GetUserData().Version };
+        cloud.AddCar(CarCodes.Jeep);
         Cloud(game, 3, SaveText(game, cloud), "c1");
         var restored = resource.GetUserData();
         Assert.Equal((500, "c1", "p1", "Np1"), (restored.GoldCoin, restored.Uuid, restored.UserId, restored.UserName));
         Assert.Equal(500, ResourceLoader.Load<UserData>("user://user_data.tres", null, ResourceLoader.CacheMode.Ignore).GoldCoin);
-        Assert.Contains("存档加载成功", Tips(game));
+        Assert.Contains("存档加载成功", game.Tips());
+
+        // A download that is not a save file keeps the player's data.
+        Cloud(game, 3, "<html>502 Bad Gateway</html>", "c3");
+        Assert.Equal("云存档解析失败", game.Tips().Last());
+        Assert.Same(restored, resource.GetUserData());
+        var kept = ResourceLoader.Load<UserData>("user://user_data.tres", null, ResourceLoader.CacheMode.Ignore);
+        Assert.Equal(500, kept.GoldCoin);
+        Assert.Equal(new[] { CarCodes.Jeep }, kept.CarsData.Keys);
 
         cloud.Version++;
         Cloud(game, 3, SaveText(game, cloud), "c2");
@@ -140,7 +144,7 @@ public class TapTapTests
         Assert.Equal(new object[] { "c1", "f1" }, Calls(game, "DownloadCloudSave").Single());
         Game.Press(rows[1], "_on_delete_pressed");
         Assert.Empty(Calls(game, "DeleteCloudSave"));
-        Assert.Equal(new[] { "该存档当前正在使用 无法删除" }, Tips(game));
+        Assert.Equal(new[] { "该存档当前正在使用 无法删除" }, game.Tips());
         Game.Press(rows[0], "_on_delete_pressed");
         Assert.Equal(new object[] { "c1" }, Calls(game, "DeleteCloudSave").Single());
 
@@ -207,7 +211,7 @@ public class TapTapTests
         game.TapTap.EmitSignal(TapTapGodot.SignalName.RankResult, 4, "{\"rank\":5}", "r1");
         Assert.Empty(Calls(game, "UnlockAchievement"));
         game.TapTap.EmitSignal(TapTapGodot.SignalName.RankResult, 4, "{\"rank\":1}", "r1");
-        Assert.Equal(new[] { "世界排名：5", "世界排名：1" }, Tips(game));
+        Assert.Equal(new[] { "世界排名：5", "世界排名：1" }, game.Tips());
         Assert.Equal(new object[] { "019c03b57ea573d8ad44b8502b2af66d" }, Calls(game, "UnlockAchievement").Single());
         Assert.Equal(new object[] { "019c59e4e3aa73efa1fb23644a9d536d", 1 }, Calls(game, "UnlockStepAchievement").Single());
         Game.NoErrors();
@@ -226,7 +230,7 @@ public class TapTapTests
         Assert.Single(Calls(game, "TapTapCompliance"));
         game.Frames();
         Assert.Same(index, game.Scene);
-        Assert.Equal(Enumerable.Repeat(Warn, 4), Tips(game));
+        Assert.Equal(Enumerable.Repeat(Warn, 4), game.Tips());
 
         MapList._mapData = MapsData.GetMapDataByCode(MapCode.GiantStoneIsland);
         game.TapTap.EmitSignal(TapTapGodot.SignalName.Compliance, true);
@@ -351,7 +355,7 @@ public class TapTapTests
         Assert.True(play.Visible);
         game.TapTap.EmitSignal(TapTapGodot.SignalName.RewardResult, (int)RewardStatus.Earned, true);
         Assert.False(play.Visible);
-        Assert.Equal("获得奖励成功 金币+23 钻石+1", Tips(game).Last());
+        Assert.Equal("获得奖励成功 金币+23 钻石+1", game.Tips().Last());
         Game.NoErrors();
     }
 }

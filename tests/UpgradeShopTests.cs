@@ -224,7 +224,7 @@ public class UpgradeShopTests
             Game.Press(info, "_on_buy_pressed");
             if (tip != null)
             {
-                Assert.Equal(tip, MenuTests.Tip(game));
+                Assert.Equal(tip, game.Tips().Last());
             }
         }
 
@@ -324,7 +324,7 @@ public class UpgradeShopTests
             Assert.Equal((part.Data.Price / 2).ToString(), Game.Get<Label>(sell, "_price").Text);
             Game.Press(sell, "_on_yes_pressed");
             Assert.Equal((coin, diamond), (data.GoldCoin, data.Diamond));
-            Assert.Equal("出售成功", MenuTests.Tip(game));
+            Assert.Equal("出售成功", game.Tips().Last());
             game.Frames();
             Assert.False(GodotObject.IsInstanceValid(part));
             Assert.False(GodotObject.IsInstanceValid(sell));
@@ -334,5 +334,12 @@ public class UpgradeShopTests
         Assert.Empty(data.Parts);
         Assert.Empty(data.CarsData[CarCodes.Yellow]);
         Game.NoErrors();
+
+        // The sales are saved: a new start has the parts gone and each refund paid once.
+        using var again = new Game(dataHome: game.DataHome);
+        var saved = GlobalManager.ResourceNode.GetUserData();
+        Assert.Equal((24, 4), (saved.GoldCoin, saved.Diamond));
+        Assert.Empty(saved.Parts);
+        Assert.Empty(saved.CarsData[CarCodes.Yellow]);
     }
 }

@@ -253,6 +253,8 @@ public partial class UserResource : Node
         _userData = new UserData();
         //赋予黄车
         _userData.AddCar(CarCodes.Yellow);
+        //训练营默认解锁
+        _userData.UnlockMaps.Add(MapCode.Zero);
 
         SaveUserData();
     }

@@ -80,7 +80,13 @@ namespace Godot
             var res = Path.GetFullPath(projectDir);
             ProjectSettings.ResPath = res;
             var autoloads = ReadProject(Path.Combine(res, "project.godot"));
-            var name = (string)ProjectSettings.GetSetting("application/config/name", "play_car");
+            var name = (string)ProjectSettings.GetSetting("application/config/name", "");
+            if (name.Length == 0)
+            {
+                // Godot's own folder for a project without a name.
+                name = "[unnamed project]";
+            }
+
             var data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             if (string.IsNullOrEmpty(data))
             {

@@ -1,8 +1,9 @@
 // Stand-in for the TapTap SDK (sign-in, leaderboards, cloud saves, achievements, ads, compliance).
 // On a device the TapTap plugin provides this class at res://addons/taptap/TapTapGodot.cs; that SDK
 // cannot be had here. Every call is kept in Calls, and every call that has a result signal answers
-// it, on the next frame, as a refusal (success false, empty data); never as a success. A test that
-// plays the SDK emits the success results itself.
+// it, on the next frame, as a refusal (success false, empty data); never as a success. A posted
+// score gets no answer: its result (RankResult code 3) has no failure form. A test that plays the
+// SDK emits the success results itself.
 using System.Collections.Generic;
 using Godot;
 
@@ -94,7 +95,6 @@ public partial class TapTapGodot : Node
     public void UpdateLeaderboardScore(string rankId, float score)
     {
         Received(nameof(UpdateLeaderboardScore), rankId, score);
-        Refuse(SignalName.RankResult, 3, "", rankId);
     }
 
     public void GetCurrentPlayerLeaderboard(string rankId)

@@ -246,7 +246,8 @@ public abstract partial class BaseCars : CharacterBody2D
         {
             CarUtil.ApplyReplayFrame();
         }
-        else
+        // Only the car this peer controls takes its input; the others have no SteeringWheel.
+        else if (IsMultiplayerAuthority())
         {
             CarUtil.CarInputControlled(delta);
         }

@@ -77,7 +77,9 @@ namespace play_car.preform.server
         {
             // Hidden after one press so the ready message is only sent once.
             _readyButton.Visible = false;
-            GlobalManager.RpcMessageNode.SendMessage("player_ready:carOne");
+            // 客户端的准备与加入一样发给主机(peer 1)
+            if (Multiplayer.IsServer()) GlobalManager.RpcMessageNode.SendMessage("player_ready:carOne");
+            else _rpcNode.RpcId(1, RpcMessage.MethodName.SendMessage, "player_ready:carOne");
         }
 
         void OnPeerConnected(long id)

@@ -17,6 +17,8 @@ namespace Godot
 
         public static string GlobalizePath(string path)
         {
+            // GodotSharp hands a null string to the engine as "".
+            path ??= "";
             if (path.StartsWith("res://"))
             {
                 return Path.Combine(ResPath, path["res://".Length..]);

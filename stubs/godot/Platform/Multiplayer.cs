@@ -1,11 +1,14 @@
 // Stand-in for the Godot engine: high-level multiplayer inside one process. An ENetMultiplayerPeer
-// server listens on its port; a client reaches it on its tree's next frame (PeerConnected and
-// ConnectedToServer, else ConnectionFailed); Rpc and RpcId call the method on the node at the same
-// path on the other side, on that side's next frame, with GetRemoteSenderId set; a spawner's Spawn
-// also spawns on the other side. Nothing leaves the process.
+// server listens on its port; a client reaches it, at a loopback address or one of this machine's
+// own, on its tree's next frame (PeerConnected and ConnectedToServer, else ConnectionFailed); Rpc
+// and RpcId call the method on the node at the same path on the other side, on that side's next
+// frame, with GetRemoteSenderId set; a spawner's Spawn also spawns on the other side. Nothing leaves
+// the process.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Reflection;
 
 namespace Godot
@@ -52,7 +55,13 @@ namespace Godot
 
         internal bool IsServerPeer;
         internal int Port;
+        internal string Address;
         internal MultiplayerApi Api;
+
+        /// <summary>Whether an address names this machine, where the process's servers listen.</summary>
+        internal static bool ThisMachine(string address) =>
+            address == "localhost" || IPAddress.TryParse(address, out var ip) && (IPAddress.IsLoopback(ip)
+                || NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Any(a => a.Address.Equals(ip)));
 
         public Error CreateServer(int port, int maxClients = 32, int maxChannels = 0, int inBandwidth = 0, int outBandwidth = 0)
         {
@@ -87,6 +96,7 @@ namespace Godot
             }
 
             Port = port;
+            Address = address;
             UniqueId = GD.RandRange(2, int.MaxValue - 1);
             Status = ConnectionStatus.Connecting;
             return Error.Ok;
@@ -211,7 +221,8 @@ namespace Godot
                     server = ENetMultiplayerPeer.Servers.GetValueOrDefault(client.Port);
                 }
 
-                if (server?.Api == null || server.Status != MultiplayerPeer.ConnectionStatus.Connected)
+                if (server?.Api == null || server.Status != MultiplayerPeer.ConnectionStatus.Connected
+                    || !ENetMultiplayerPeer.ThisMachine(client.Address))
                 {
                     client.Status = MultiplayerPeer.ConnectionStatus.Disconnected;
                     EmitSignal(SignalName.ConnectionFailed);

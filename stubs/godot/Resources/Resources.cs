@@ -1,7 +1,8 @@
 // Stand-in for the Godot engine: resources, the loader's cache by path, and the saver. A .tscn path
 // always gives a PackedScene; an existing .png a Texture2D sized from its header; a file written by
 // ResourceSaver (its [Export] members as JSON) the resource it holds; another existing file a blank
-// resource of the asked type; a missing file null.
+// resource of the asked type; a missing file, or a JSON, .tres or .res file that can't be parsed as
+// a resource, null with an error, as Godot does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -122,7 +123,19 @@ namespace Godot
             var text = File.ReadAllText(real);
             if (text.TrimStart().StartsWith('{'))
             {
-                return ResourceJson.Read(text, asked);
+                try
+                {
+                    return ResourceJson.Read(text, asked);
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            }
+
+            if (real.EndsWith(".tres") || real.EndsWith(".res"))
+            {
+                return null;
             }
 
             var type = asked.IsAbstract || !typeof(Resource).IsAssignableFrom(asked) ? typeof(Resource) : asked;

@@ -70,7 +70,7 @@ public partial class GhostCar : Node2D
         if(_frames == null || _frames.Count < 2)
             return;
 
-        if (gameTime < _frames[0].Time)
+        if (gameTime <= _frames[0].Time)
         {
             GlobalPosition = _frames[0].GetPosition();
             return;

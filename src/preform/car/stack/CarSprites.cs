@@ -1,5 +1,6 @@
 using Godot;
 using play_car.preform.sprite_stack;
+using play_car.vo.user_data;
 
 namespace play_car.preform.car.stack;
 
@@ -11,6 +12,8 @@ public partial class CarSprites : CharacterBody2D
     public override void _Ready()
     {
         base._Ready();
+        // Renders the stack's exported ResourcePath with CarData's default frame width.
+        _spriteStack.Init(_spriteStack.ResourcePath, new CarData().DefaultX);
     }
 
     public override void _Process(double delta)

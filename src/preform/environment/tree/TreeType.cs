@@ -1,7 +1,7 @@
 namespace play_car.preform.environment.tree;
 
 // 树编码
-public enum TreeType
+internal enum TreeType
 {
     // 黄树 绿树 白树
     Yello,

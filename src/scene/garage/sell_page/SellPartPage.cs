@@ -29,10 +29,6 @@ public partial class SellPartPage : Control
 
     private void _on_yes_pressed()
     {
-        // The first UpdateCoin argument takes coins and the second diamonds, so the refund goes
-        // back in the currency the part was bought with.
-        if(_partData.PriceType == PriceType.Diamond)GlobalManager.ResourceNode.UpdateCoin(0, _partData.Price / 2);
-        else GlobalManager.ResourceNode.UpdateCoin(_partData.Price / 2, 0);
         UserData data = GlobalManager.ResourceNode.GetUserData();
         // Loose inventory is checked first; only if the part is not there is it removed from the
         // first car that holds it.
@@ -43,6 +39,10 @@ public partial class SellPartPage : Control
                 if(value.Remove(_partData.Code))break;
             }
         }
+        // The first UpdateCoin argument takes coins and the second diamonds, so the refund goes
+        // back in the currency the part was bought with. UpdateCoin saves, so the removal is saved too.
+        if(_partData.PriceType == PriceType.Diamond)GlobalManager.ResourceNode.UpdateCoin(0, _partData.Price / 2);
+        else GlobalManager.ResourceNode.UpdateCoin(_partData.Price / 2, 0);
         GlobalManager.MsgTips("出售成功", false, 1f);
         GamePlatformHandler.UnlockAchievement("YOUR_ACHIEVEMENT_ID");
         // The selected card may already be freed, so validity is checked before queuing it for
