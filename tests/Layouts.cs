@@ -11,6 +11,7 @@ using play_car.preform.map.map_prop.traffic_light;
 using play_car.preform.sprite_stack;
 using play_car.scene.map_list.min_map;
 using play_car.vo;
+using play_car.vo.user_data;
 
 namespace play_car.tests;
 
@@ -29,6 +30,9 @@ public static class Layouts
         packed.Pack(root);
         packed.TakeOverPath(path);
     }
+
+    /// <summary>The MapsData entry whose scene is the map class.</summary>
+    public static MapData Data(Type map) => MapsData.AllMaps.Values.Single(m => Path.GetFileNameWithoutExtension(m.MapPath) == map.Name);
 
     /// <summary>Every car of the catalogue: the car class with its SpriteStack, collision shape, markers and smoke.</summary>
     public static void Cars()
@@ -77,8 +81,7 @@ public static class Layouts
         prop.AddChild(new Fireworks { Name = "Fireworks" });
         map.AddChild(prop);
         extra?.Invoke(map);
-        var path = MapsData.AllMaps.Values.Single(m => Path.GetFileNameWithoutExtension(m.MapPath) == typeof(T).Name).MapPath;
-        Pack(map, path);
+        Pack(map, Data(typeof(T)).MapPath);
         return map;
     }
 
@@ -90,7 +93,7 @@ public static class Layouts
     {
         Cars();
         Map(3, extra);
-        var code = MapsData.AllMaps.Values.Single(m => m.MapPath.EndsWith("/" + typeof(T).Name + ".tscn")).MapCode;
+        var code = Data(typeof(T)).MapCode;
         GlobalManager.ResourceNode.GetUserData().UnlockMaps.Add(code);
         Game.Press(game.Scene, "_on_start_game_pressed");
         game.Frames();

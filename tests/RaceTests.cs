@@ -33,8 +33,6 @@ public class RaceTests
 
     private static BaseCars Car => State.PlayerCar;
 
-    private static MapCode Code(Type type) => MapsData.AllMaps.Values.Single(m => m.MapPath.EndsWith("/" + type.Name + ".tscn")).MapCode;
-
     private static void Start(Game game)
     {
         for (var i = 0; i < 600 && State.State != GameState.Start; i++)
@@ -325,7 +323,7 @@ public class RaceTests
         Finish(game, map, making);
         Assert.Contains(next, data.UnlockMaps);
         Assert.Equal(type == typeof(Map0), data.CarsData.ContainsKey(CarCodes.Jeep));
-        Game.Until(() => data.GetMapBastTime(Code(type), map.MaxRoundCount) < making + 0.5);
+        Game.Until(() => data.GetMapBastTime(Layouts.Data(type).MapCode, map.MaxRoundCount) < making + 0.5);
         Game.NoErrors();
     }
 }
