@@ -179,19 +179,52 @@ public class LanToolTests
         Game.NoErrors();
     }
 
-    [Fact]
-    public void ARoomRowJoinsItsAddress()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ARoomRowJoinsOnceAndTheGameWaitsForEveryReady(bool inLobby)
     {
-        using var game = new Game(scene: "res://preform/server/room_address/RoomAddress.tscn");
+        const string Row = "res://preform/server/room_address/RoomAddress.tscn";
+        using var game = new Game(scene: inLobby ? Lobby : Row);
+        Layouts.Cars();
+        var row = game.Scene as RoomAddress ?? GD.Load<PackedScene>(Row).Instantiate<RoomAddress>();
+        var page = game.Scene as ServerPage;
+        if (page != null)
+        {
+            Game.Get<VBoxContainer>(page, "_buttons").AddChild(row);
+        }
+
         var other = new Peer();
         var port = other.Run(() => CreateRoom(other.Page));
-        var row = (RoomAddress)game.Scene;
+        row.SetAddress($"203.0.113.50:{port}");
+        Game.Press(row, "_on_button_pressed");
+        other.Frames(game, 2);
         row.SetAddress($"127.0.0.1:{port}");
         Game.Press(row, "_on_button_pressed");
         Assert.NotNull(row.Multiplayer.MultiplayerPeer);
         other.Frames(game, 2);
-        Assert.NotNull(game.Tree.Root.GetNodeOrNull<MultiplayerSpawner>(Cars));
-        Assert.NotNull(other.Tree.Root.GetNodeOrNull<MultiplayerSpawner>(Cars));
+        // However often the row was pressed, and though a lobby hears the connection too, the host
+        // gets one join and makes one spawner.
+        Assert.Single(game.Tree.Root.GetNode("GlobalGameObject/PropNode").GetChildren().OfType<MultiplayerSpawner>());
+        Assert.Single(other.Tree.Root.GetNode("GlobalGameObject/PropNode").GetChildren().OfType<MultiplayerSpawner>());
+        if (page == null)
+        {
+            Game.NoErrors();
+            return;
+        }
+
+        Assert.Equal("加入房间成功", Tips(page));
+
+        // The host's ready alone does not begin the game; the joined player's ready does.
+        other.Press("_on_ready_button_pressed");
+        other.Frames(game, 2);
+        Assert.Empty(other.Tree.Root.GetNode(Cars).GetChildren());
+        Assert.True(other.Page.Visible);
+        Game.Press(page, "_on_ready_button_pressed");
+        other.Frames(game, 2);
+        Assert.Equal(2, game.Node<Node>(Cars).GetChildCount());
+        Assert.Equal(2, other.Tree.Root.GetNode(Cars).GetChildCount());
+        Assert.False(page.Visible);
         Game.NoErrors();
     }
 
@@ -353,7 +386,7 @@ public class LanToolTests
         foreach (var (x, y, angle, bar) in cases)
         {
             Input.StandInSetGravity(new Vector3(x, y, 0));
-            game.Frames();
+            game.Seconds(3);
             Assert.Equal(angle, wheel.RotationDegrees, 1e-3f);
             Assert.Equal(bar, brake.GetValue(), 1e-3f);
         }
@@ -364,6 +397,8 @@ public class LanToolTests
         Input.StandInSetGravity(new Vector3(-9, 0, 0));
         game.Frames();
         Assert.Equal(0.25f - 0.75f * 8 / 60, steering.GetSteering(), 1e-3f);
+        // The drawn wheel shows the eased angle that steers, not the tilt's target.
+        Assert.Equal(steering.GetSteering() * 180, wheel.RotationDegrees, 1e-3f);
         Game.NoErrors();
     }
 
@@ -389,7 +424,7 @@ public class LanToolTests
         camera.InitFollow(target);
         camera.SetZoom(new Vector2(0.5f, 0.5f));
         camera.InitLimit(new Rect2(10.7f, -20.2f, 3000, 2000));
-        Assert.Equal(new[] { 10, -20, 3000, 2000 }, new[] { camera.GetCamera.LimitLeft, camera.GetCamera.LimitTop, camera.GetCamera.LimitRight, camera.GetCamera.LimitBottom });
+        Assert.Equal(new[] { 10, -20, 3010, 1979 }, new[] { camera.GetCamera.LimitLeft, camera.GetCamera.LimitTop, camera.GetCamera.LimitRight, camera.GetCamera.LimitBottom });
         var shake = Game.Get<CameraShake>(camera, "_shakeNode");
         camera.Shake(8);
         game.Frames();

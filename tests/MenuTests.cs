@@ -186,6 +186,7 @@ public class MenuTests
         var info = Game.Get<CarCardInfo>(list, "_carInfo");
         Assert.Equal("car.Speed: 210.0", Game.Get<Label>(info, "_speedLabel").Text);
         Assert.Equal("car.Acceleration: 155.0", Game.Get<Label>(info, "_accelerationLabel").Text);
+        Assert.Equal("car.No2: 25", Game.Get<Label>(info, "_no2Label").Text);
         Assert.Equal(200, CarsData.AllCars[CarCodes.Yellow].MaxSpeed);
 
         Assert.False(Game.Get<HBoxContainer>(list, "_pageChangeButton").Visible);
@@ -205,6 +206,13 @@ public class MenuTests
         Assert.Equal(CarsData.AllCars[CarCodes.Jeep].CarNodePath, GlobalManager.GameDataNode.PlayCar.ResourcePath);
         game.Frames();
         Assert.Equal("res://scene/game/GameScene.tscn", game.Scene.SceneFilePath);
+        Game.NoErrors();
+
+        // Data with no cars opens an empty list with nothing selected.
+        data.CarsData.Clear();
+        game.Tree.ChangeSceneToFile("res://scene/car_list/CarList.tscn");
+        game.Frames();
+        Assert.False(Game.Get<Panel>(Game.Get<CarCardInfo>(game.Scene, "_carInfo"), "_infoPanel").Visible);
         Game.NoErrors();
     }
 }

@@ -50,6 +50,12 @@ public class StartTests
         Assert.Equal(3, UserResource.OptType);
         Assert.Equal("en", TranslationServer.GetLocale());
         Game.NoErrors();
+
+        // A save that is not user data starts over with the first run's data.
+        File.WriteAllText(Path.Combine(game.UserDir, "user_data.tres"), "{");
+        using var corrupt = new Game(dataHome: game.DataHome);
+        Assert.Equal(new[] { CarCodes.Yellow }, GlobalManager.ResourceNode.GetUserData().CarsData.Keys.ToArray());
+        Assert.Equal(0, GlobalManager.ResourceNode.GetUserData().GoldCoin);
     }
 
     [Theory]

@@ -267,10 +267,12 @@ public class TapTapTests
         resource.UpdateCoin(5, 2);
         resource.UpdateCoin(-3, -1);
         resource.BuyPart(PartsData.AllParts.Values.First());
+        resource.BuyCar(CarsData.AllCars[CarCodes.Jeep]);
+        resource.BuyCar(CarsData.AllCars[CarCodes.Blue]);
         new Map0().Call("FinishGame", 1, 30f);
         Assert.Equal(new[] { "019c59e1a54575f2aa736eb108f2c2b1", "019bf81cc67f718697174b57e425c8c0" },
             Calls(game, "UnlockAchievement").Select(a => (string)a[0]));
-        Assert.Equal(new[] { ("019c03b96bb8710c89fb1229222c7a8e", 5), ("019c59e0057b71999ce7ef613451db6b", 2), ("019c59e2207d728bb0ceb04412e02f3e", 1) },
+        Assert.Equal(new[] { ("019c03b96bb8710c89fb1229222c7a8e", 5), ("019c59e0057b71999ce7ef613451db6b", 2), ("019c59e2207d728bb0ceb04412e02f3e", 1), ("019c59e2207d728bb0ceb04412e02f3e", 1) },
             Calls(game, "UnlockStepAchievement").Select(a => ((string)a[0], (int)a[1])));
         Game.NoErrors();
     }

@@ -48,11 +48,11 @@ namespace play_car.global_node
                 }
                 var lastStr = parts[1];
                      
-                if (_peers.TryGetValue(peerId,out var carSpawnData))
-                {
-                    carSpawnData.CarName = lastStr; 
-                }
-                if (_peers.Count == RoomSize)
+                // 不在房间或已准备过的玩家不再触发开局
+                if (!_peers.TryGetValue(peerId, out var carSpawnData) || carSpawnData.Ready) return;
+                carSpawnData.CarName = lastStr;
+                carSpawnData.Ready = true;
+                if (_peers.Count == RoomSize && _peers.Values.All(p => p.Ready))
                 {
                     CreateCar();
                     Rpc(MethodName.SendMessage, "game_begin");

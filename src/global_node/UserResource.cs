@@ -141,9 +141,6 @@ public partial class UserResource : Node
 
         // 成就：配置豪华(累计获得零件数量)
         GamePlatformHandler.UnlockAchievement("019c59e1a54575f2aa736eb108f2c2b1");
-
-        // 成就：收藏家(累计获得汽车数量)
-        GamePlatformHandler.UnlockStepAchievement("019c59e2207d728bb0ceb04412e02f3e", 1);
     }
 
     /// <summary>
@@ -162,6 +159,9 @@ public partial class UserResource : Node
         _userData.CarsData.Add(carData.CarCode, new Godot.Collections.Array<PartCode>());
         SaveUserData();
         GlobalManager.MsgTips("获得车辆: " + carData.Name);
+
+        // 成就：收藏家(累计获得汽车数量)
+        GamePlatformHandler.UnlockStepAchievement("019c59e2207d728bb0ceb04412e02f3e", 1);
     }
 
     /// <summary>
@@ -297,20 +297,18 @@ public partial class UserResource : Node
         //加载用户数据
         try
         {
-            // If the file cannot be cast to UserData, Load returns null rather than throwing,
-            // which would leave _userData null.
+            // A file that cannot be read as UserData makes Load return null rather than throw.
             _userData = ResourceLoader.Load<UserData>(_userDataPath);
         }
         catch (Exception e)
         {
             GD.PrintErr(e.ToString());
-
-            // A corrupt save is replaced by empty data with no starter car, and the cloud copy is
-            // overwritten too.
-            _userData = new UserData();
-            //保存用户数据
-            SaveUserData();
+            _userData = null;
         }
+
+        // A corrupt save is replaced by first-run data with the starter car; the new data has no
+        // cloud id yet, so the cloud copy is left alone.
+        if (_userData is null) InitUserData();
 
 
         return _userData!;

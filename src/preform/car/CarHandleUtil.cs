@@ -39,7 +39,8 @@ public class CarHandleUtil
     public void ClearIndex()
     {
         _index = 0;
-        _startAccelerate = false;
+        if (_startAccelerate) StopAccelerate();
+        av.SpeedInc = 1;
         _skidTimer = 0;
     }
 

@@ -274,11 +274,13 @@ public abstract partial class BaseMap : Node2D
             }
 
             // The best time and best ghost are written off the main thread, so the finish screen
-            // does not wait for the file write.
+            // does not wait for the file write. The frames are copied here, since recording goes on
+            // and a restart clears the list while the worker runs.
+            var frames = new List<GhostFrame>(_ghost.Frames);
             _ = System.Threading.Tasks.Task.Run(() =>
             {
                 GlobalManager.ResourceNode.UpdateMapBastTime(MapCode, MaxRoundCount, currentTime);
-                GhostStorage.SaveGhost(_ghost.Frames, MapCode, MaxRoundCount, PlayerCar.CarCode, currentTime, Data.RankId, true);
+                GhostStorage.SaveGhost(frames, MapCode, MaxRoundCount, PlayerCar.CarCode, currentTime, Data.RankId, true);
             });
         }
     }
@@ -313,7 +315,7 @@ public abstract partial class BaseMap : Node2D
     /// <summary>
     /// 相机拍摄限制范围
     /// </summary>
-    [Export] Rect2 _cameraBounds = new Rect2(new Vector2(-10000000, -10000000), new Vector2(10000000, 10000000));
+    [Export] Rect2 _cameraBounds = new Rect2(new Vector2(-10000000, -10000000), new Vector2(20000000, 20000000));
     /// <summary>
     /// 设置无底图循环比赛
     /// </summary>

@@ -93,7 +93,8 @@ public partial class CarList : TextureRect
         }
 
         // An existing page holds at least one car, so child 0 is a real car and the page opens
-        // with it selected.
+        // with it selected; with no cars there is no page and nothing to select.
+        if (_carLib.GetChildCount() == 0) return;
         var firstCar = _carLib.GetChild(0);
         CarSelected(firstCar as CarCard);
     }

@@ -86,7 +86,7 @@ namespace play_car.vo.ghost
         }
 
         /// <summary>
-        /// Returns null when the file is missing or cannot be opened, so callers skip it.
+        /// Returns null when the file is missing, cannot be opened or is not a ghost, so callers skip it.
         /// </summary>
         private static GhostData? LoadGhostByPath(string path)
         {
@@ -94,7 +94,14 @@ namespace play_car.vo.ghost
                 return null;
 
             using var file = FileAccess.Open(path, FileAccess.ModeFlags.Read);
-            return file == null ? null : JsonSerializer.Deserialize<GhostData>(file.GetAsText());
+            try
+            {
+                return file == null ? null : JsonSerializer.Deserialize<GhostData>(file.GetAsText());
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
         }
     }
 }

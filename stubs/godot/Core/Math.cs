@@ -113,6 +113,8 @@ namespace Godot
         {
         }
 
+        public readonly Vector2 End => Position + Size;
+
         public readonly bool Equals(Rect2 other) => Position == other.Position && Size == other.Size;
         public override readonly bool Equals(object obj) => obj is Rect2 r && Equals(r);
         public override readonly int GetHashCode() => HashCode.Combine(Position, Size);

@@ -76,9 +76,8 @@ public partial class CarCamera : Node2D
         // Casting to int truncates fractional bounds, for example 10.7 becomes 10.
         _camera.LimitLeft   = (int)rect.Position.X;
         _camera.LimitTop    = (int)rect.Position.Y;
-        // Godot limits are absolute edges, so rect size is used directly as the right and bottom
-        // edge; this only matches the map when the rect position is zero.
-        _camera.LimitRight  = (int)rect.Size.X;
-        _camera.LimitBottom = (int)rect.Size.Y;
+        // Godot limits are absolute edges, so the right and bottom limits are the rect's far edges.
+        _camera.LimitRight  = (int)rect.End.X;
+        _camera.LimitBottom = (int)rect.End.Y;
     }
 }

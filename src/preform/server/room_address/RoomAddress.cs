@@ -63,8 +63,8 @@ namespace play_car.preform.server.room_address
 			}
 
 			Multiplayer.MultiplayerPeer = _peer;
-			// The handlers are added on every press, so pressing more than once attaches them
-			// again and each event is then handled more than once.
+			// The handlers are added on every press; the engine refuses a handler already connected
+			// to a signal (with an error), so each event is still handled once.
 			Multiplayer.PeerConnected += OnPeerConnected;
 			Multiplayer.PeerDisconnected += OnPeerDisconnected;
 			Multiplayer.ConnectedToServer += OnConnectedToServer;
@@ -88,7 +88,9 @@ namespace play_car.preform.server.room_address
 			// Null-conditional call so a row outside a ServerPage still connects without updating
 			// the lobby.
 			_parent?.JoinRoomSuccess("加入房间成功");
-			_rpcNode.RpcId(1, RpcMessage.MethodName.SendMessage, "join_room");
+			// Inside a ServerPage the page's own ConnectedToServer handler already sends the join
+			// message, so the row sends it only when it stands elsewhere.
+			if (_parent == null) _rpcNode.RpcId(1, RpcMessage.MethodName.SendMessage, "join_room");
 		}
 
 		void OnConnectionFailed()

@@ -27,7 +27,7 @@ public partial class Wheel : Sprite2D
 		float targetAngle = Mathf.Lerp(-MaxAngle, MaxAngle, (x + GravityRange) / (GravityRange * 2));
 		// Eases toward the target by a frame-rate-scaled fraction, about 0.13 per frame at 60 fps.
 		_currentAngle = Mathf.Lerp(_currentAngle, targetAngle, SmoothSpeed * delta);
-		RotationDegrees = targetAngle;
+		RotationDegrees = _currentAngle;
 	}
 
 	public float GetSteeringWheel()

@@ -1,6 +1,7 @@
 using Godot;
 using play_car.global_node;
 using play_car.scene.setting.cloud_save_list.cloud_save_item;
+using play_car.vo.user_data;
 using System;
 using System.Collections.Generic;
 
@@ -43,17 +44,19 @@ public partial class CloudSaveList : Godot.Panel
                 return;
             }
             try{
-                // Write mode truncates the local user data file, so local progress is fully
-                // replaced by the downloaded data.
-                using (FileAccess save=FileAccess.Open(GlobalManager.ResourceNode.GetUserDataPath(),FileAccess.ModeFlags.Write))
+                // The download is written to a temporary file and parsed there; only a save that
+                // parses replaces the local progress, and a corrupt one throws below untouched.
+                var path = "user://user_data_tmp.tres";
+                using (FileAccess save=FileAccess.Open(path,FileAccess.ModeFlags.Write))
                 {
                     save.StoreString(data);
                     save.Flush();
                 }
+                var userData = ResourceLoader.Load<UserData>(path, null, ResourceLoader.CacheMode.Ignore);
                 // Storing the cloud id marks this save as the one in use, which blocks its
                 // deletion.
-                GlobalManager.ResourceNode.LoadUserData().Uuid=cloudSaveId;
-                GlobalManager.ResourceNode.SaveUserData();
+                userData.Uuid=cloudSaveId;
+                GlobalManager.ResourceNode.UpdateUserData(userData);
                 GlobalManager.MsgTips("存档加载成功", false);
             }catch(Exception)
             {

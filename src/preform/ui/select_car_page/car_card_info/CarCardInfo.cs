@@ -56,7 +56,7 @@ public partial class CarCardInfo : TextureRect
             _speedLabel.Text = Tr("car.Speed") + ": " + carData.MaxSpeed.ToString("0.0");
             _accelerationLabel.Text = Tr("car.Acceleration") + ": " + carData.AccelerationFactor.ToString("0.0");
             _driftLabel.Text = Tr("car.Drift") + ": " + carData.DriftFactor.ToString("0.000");
-            _no2Label.Text = Tr("car.No2") + ": " + carData.No2.ToString(".");
+            _no2Label.Text = Tr("car.No2") + ": " + carData.No2.ToString("0");
             _no2sLabel.Text = "氮气强度" + ": " + carData.No2Strength.ToString("0.00");
             if (!string.IsNullOrEmpty(carData.Describe))
             {
@@ -104,7 +104,7 @@ public partial class CarCardInfo : TextureRect
             if (_carData == null)
             {
                 // With no car selected, show a one-second warning tip and do not start a race.
-                GlobalManager.MsgTips("请选择地图", true, 1f, false);
+                GlobalManager.MsgTips("请选择车辆", true, 1f, false);
                 return;
             }
 
