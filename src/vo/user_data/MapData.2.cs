@@ -1,1 +1,0 @@
-namespace play_car.vo.user_data;
