@@ -111,9 +111,9 @@ public abstract partial class BaseCars : CharacterBody2D
             // Parts without a scene path change stats only and add no child node.
             if (!string.IsNullOrEmpty(data.NodePath))
             {
-                var scene = GD.Load<PackedScene>(data.NodePath).Instantiate<BaseCarPart>();
-                scene.InitCar(this);
-                AddChild(scene);
+                var carPart = GD.Load<PackedScene>(data.NodePath).Instantiate<BaseCarPart>();
+                carPart.InitCar(this);
+                AddChild(carPart);
             }
         }
     }

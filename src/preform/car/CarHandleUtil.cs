@@ -11,7 +11,7 @@ namespace play_car.preform.car;
 public class CarHandleUtil
 {
     // 车辆
-    private readonly BaseCars av;
+    private readonly BaseCars _car;
 
     // 是否启动
     private bool _startAccelerate;
@@ -28,7 +28,7 @@ public class CarHandleUtil
 
     public CarHandleUtil(BaseCars car)
     {
-        av = car;
+        _car = car;
         History = new InputHistory();
     }
 
@@ -40,7 +40,7 @@ public class CarHandleUtil
     {
         _index = 0;
         if (_startAccelerate) StopAccelerate();
-        av.SpeedInc = 1;
+        _car.SpeedInc = 1;
         _skidTimer = 0;
     }
 
@@ -78,17 +78,17 @@ public class CarHandleUtil
         var frame = History.HistoryInput[_index];
         var delta = frame.Delta;
 
-        av.Stack.SetRadian(frame.Rotation);
-        av.Position = frame.Position;
+        _car.Stack.SetRadian(frame.Rotation);
+        _car.Position = frame.Position;
 
         // In replay, left plus right together is treated as nitro, matching steering scheme 1,
         // without checking or spending the nitro amount.
         if (frame.Left && frame.Right)
         {
             if(!_startAccelerate) StartAccelerate();
-            av.RightSmoke.GasEmit(true);
-            av.LeftSmoke.GasEmit(true);
-            av.EngineSound.VolumeDb = Mathf.Lerp(av.EngineSound.VolumeDb, 0, (float)delta * 2);
+            _car.RightSmoke.GasEmit(true);
+            _car.LeftSmoke.GasEmit(true);
+            _car.EngineSound.VolumeDb = Mathf.Lerp(_car.EngineSound.VolumeDb, 0, (float)delta * 2);
         }
         else
         {
@@ -97,9 +97,9 @@ public class CarHandleUtil
                 StopAccelerate();
             }
 
-            av.RightSmoke.RecoverSmoke();
-            av.LeftSmoke.RecoverSmoke();
-            av.EngineSound.VolumeDb = Mathf.Lerp(av.EngineSound.VolumeDb, -30f, (float)delta * 1f);
+            _car.RightSmoke.RecoverSmoke();
+            _car.LeftSmoke.RecoverSmoke();
+            _car.EngineSound.VolumeDb = Mathf.Lerp(_car.EngineSound.VolumeDb, -30f, (float)delta * 1f);
         }
 
         // 更新
@@ -108,17 +108,17 @@ public class CarHandleUtil
 
     public void CarInputControlled(double delta)
     {
-        var left = Input.IsActionPressed("left") || av.SteeringWheel.IsLeft;
-        var right = Input.IsActionPressed("right") || av.SteeringWheel.IsRight;
+        var left = Input.IsActionPressed("left") || _car.SteeringWheel.IsLeft;
+        var right = Input.IsActionPressed("right") || _car.SteeringWheel.IsRight;
         // The frame is recorded before the scheme runs, so it holds the position and rotation from
         // before this step's input.
         History.HistoryInput.Add(new ReplayFrame
         {
             Left = left,
             Right = right,
-            Position = av.Position,
+            Position = _car.Position,
             Delta = delta,
-            Rotation = av.Stack.StackRotation
+            Rotation = _car.Stack.StackRotation
         });
 
         // Any OptType other than 1, 2 or 3 records the frame but applies no control.
@@ -128,13 +128,13 @@ public class CarHandleUtil
                 Opt1((float)delta, left, right);
                 break;
             case 2:
-                var no2 = Input.IsActionPressed("no2") || av.SteeringWheel.IsNo2;
+                var no2 = Input.IsActionPressed("no2") || _car.SteeringWheel.IsNo2;
                 Opt2((float)delta, left, right, no2);
                 break;
             case 3:
                 // Scheme 3 takes an analog steering value straight from the wheel; keyboard left
                 // and right are ignored here.
-                Opt3((float) delta, av.SteeringWheel.GetSteering(), av.SteeringWheel.IsNo2);
+                Opt3((float) delta, _car.SteeringWheel.GetSteering(), _car.SteeringWheel.IsNo2);
                 break;
         }
     }
@@ -142,7 +142,7 @@ public class CarHandleUtil
     private void Opt3(float delta, float steering, bool no2)
     {
         No2Button(delta, no2);
-        av.SteeringInput = steering;
+        _car.SteeringInput = steering;
     }
 
     private void Opt2(float delta, bool left, bool right, bool no2)
@@ -155,33 +155,33 @@ public class CarHandleUtil
         }
         if (left)
         {
-            av.SteeringInput -= delta;
+            _car.SteeringInput -= delta;
         }
         if (right)
         {
-            av.SteeringInput += delta;
+            _car.SteeringInput += delta;
         }
-        av.SteeringInput = Mathf.Clamp(av.SteeringInput, -1f, 1f);
+        _car.SteeringInput = Mathf.Clamp(_car.SteeringInput, -1f, 1f);
     }
     
 
     private void Opt1(float delta, bool left, bool right)
     {
         // In scheme 1 pressing both directions means nitro, so steering is skipped while it lasts.
-        if (left & right && av.No2 > 0)
+        if (left & right && _car.No2 > 0)
         {
             No2Accelerate(delta);
             return;
         }
 
         // This reset matches No2Button; keep the two in step when changing how nitro ends.
-        av.EngineSound.VolumeDb = Mathf.Lerp(av.EngineSound.VolumeDb, -30, delta * 1);
+        _car.EngineSound.VolumeDb = Mathf.Lerp(_car.EngineSound.VolumeDb, -30, delta * 1);
         if (_startAccelerate)
         {
             StopAccelerate();
-            av.SpeedInc = 1;
-            av.TempAcceleration = av.AccelerationFactor;
-            av.TempDriftFactor = av.DriftFactor;
+            _car.SpeedInc = 1;
+            _car.TempAcceleration = _car.AccelerationFactor;
+            _car.TempDriftFactor = _car.DriftFactor;
 
         }
 
@@ -201,30 +201,30 @@ public class CarHandleUtil
         // second.
         if (left)
         {
-            av.SteeringInput -= delta;
+            _car.SteeringInput -= delta;
         }
         if (right)
         {
-            av.SteeringInput += delta;
+            _car.SteeringInput += delta;
         }
-        av.SteeringInput = Mathf.Clamp(av.SteeringInput, -1f, 1f);
+        _car.SteeringInput = Mathf.Clamp(_car.SteeringInput, -1f, 1f);
     }
 
     private void No2Button(float delta, bool no2)
     {
-        if (no2 && av.No2 > 0)
+        if (no2 && _car.No2 > 0)
         {
             No2Accelerate(delta);
             return;
         }
 
-        av.EngineSound.VolumeDb = Mathf.Lerp(av.EngineSound.VolumeDb, -30, delta * 1);
+        _car.EngineSound.VolumeDb = Mathf.Lerp(_car.EngineSound.VolumeDb, -30, delta * 1);
         if (_startAccelerate)
         {
             StopAccelerate();
-            av.SpeedInc = 1;
-            av.TempAcceleration = av.AccelerationFactor;
-            av.TempDriftFactor = av.DriftFactor;
+            _car.SpeedInc = 1;
+            _car.TempAcceleration = _car.AccelerationFactor;
+            _car.TempDriftFactor = _car.DriftFactor;
         }
     }
 
@@ -236,67 +236,67 @@ public class CarHandleUtil
 
     private void StartAccelerate()
     {
-        av.No2Sound.Play();
+        _car.No2Sound.Play();
         
         _startAccelerate = true;
-        av.EngineSound.Seek(0);
-        av.CarCamera.SetZoom(new Vector2(0.8f, 0.8f));
+        _car.EngineSound.Seek(0);
+        _car.CarCamera.SetZoom(new Vector2(0.8f, 0.8f));
     }
 
     private void StopAccelerate()
     {
         _startAccelerate = false;
-        av.Stack.Position = Vector2.Zero;
-        av.CarCamera.SetZoom(new Vector2(1f, 1f));
-        av.RightSmoke.RecoverSmoke();
-        av.LeftSmoke.RecoverSmoke();
+        _car.Stack.Position = Vector2.Zero;
+        _car.CarCamera.SetZoom(new Vector2(1f, 1f));
+        _car.RightSmoke.RecoverSmoke();
+        _car.LeftSmoke.RecoverSmoke();
     }
 
     private void No2Accelerate(float delta)
     {
-        if (av.No2 <= 0)
+        if (_car.No2 <= 0)
         {
             return;
         }
 
         // Example: at 60 fps with No2Strength 2, each frame uses 15 * 0.0167 * 2 = 0.5 nitro.
-        float incr = 15 * delta * av.No2Strength;
-        av.UpdateNo2(-incr, false);
+        float incr = 15 * delta * _car.No2Strength;
+        _car.UpdateNo2(-incr, false);
 
         if (!_startAccelerate)
         {
             StartAccelerate();
             // Boosted values are set only on the first boost frame; StopAccelerate callers restore
             // them to the base values.
-            av.SpeedInc = av.No2Strength;
-            av.TempAcceleration = av.AccelerationFactor * av.No2Strength;
-            av.TempDriftFactor = av.DriftFactor * av.No2Strength;
+            _car.SpeedInc = _car.No2Strength;
+            _car.TempAcceleration = _car.AccelerationFactor * _car.No2Strength;
+            _car.TempDriftFactor = _car.DriftFactor * _car.No2Strength;
         }
 
         // 镜头抖动
-        float factor = av.PreviousVelocity.Length() == 0 ? 1 : av.PreviousVelocity.Length() / av.MaxSpeed;
-        av.CarCamera.Shake(factor * 0.6f);
+        float factor = _car.PreviousVelocity.Length() == 0 ? 1 : _car.PreviousVelocity.Length() / _car.MaxSpeed;
+        _car.CarCamera.Shake(factor * 0.6f);
 
         // 转向回中
         SteeringBackToCenter(delta, 10f);
 
-        av.RightSmoke.GasEmit(true);
-        av.LeftSmoke.GasEmit(true);
-        av.EngineSound.VolumeDb = Mathf.Lerp(av.EngineSound.VolumeDb, 0, delta * 2);
+        _car.RightSmoke.GasEmit(true);
+        _car.LeftSmoke.GasEmit(true);
+        _car.EngineSound.VolumeDb = Mathf.Lerp(_car.EngineSound.VolumeDb, 0, delta * 2);
     }
 
     private void SteeringBackToCenter(float delta, float strength = 8.0f)
     {
         // Values within 0.01 snap to zero, because the lerp alone only approaches zero.
-        if (Mathf.Abs(av.SteeringInput) > 0.01f)
+        if (Mathf.Abs(_car.SteeringInput) > 0.01f)
         {
             // Example: delta 0.016, strength 8, DriftFactor 0.05 gives weight 0.32 per frame; a
             // weight above 1 overshoots past zero.
-            av.SteeringInput = Mathf.Lerp(av.SteeringInput, 0, delta * strength * av.DriftFactor * 50);
+            _car.SteeringInput = Mathf.Lerp(_car.SteeringInput, 0, delta * strength * _car.DriftFactor * 50);
         }
         else
         {
-            av.SteeringInput = 0;
+            _car.SteeringInput = 0;
         }
     }
 
@@ -304,15 +304,15 @@ public class CarHandleUtil
     {
         if (smoke)
         {
-            av.LeftSmoke.GasEmit(false);
-            av.RightSmoke.GasEmit(false);
+            _car.LeftSmoke.GasEmit(false);
+            _car.RightSmoke.GasEmit(false);
         }
 
         if (ratio > 0)
         {
-            av.DriftSound.VolumeDb = -6 + 6 * ratio;
+            _car.DriftSound.VolumeDb = -6 + 6 * ratio;
             // Pitch wobbles around 0.7 by up to plus or minus SkidInterval (0.05).
-            av.DriftSound.PitchScale = 0.7f + Mathf.Cos(Time.GetTicksMsec() / 200.0f) * SkidInterval;
+            _car.DriftSound.PitchScale = 0.7f + Mathf.Cos(Time.GetTicksMsec() / 200.0f) * SkidInterval;
 
         }
 
@@ -323,8 +323,8 @@ public class CarHandleUtil
             return;
         }
 
-        GlobalManager.ObjectNode.CreateSkidMark(av.LeftMarker.GlobalPosition);
-        GlobalManager.ObjectNode.CreateSkidMark(av.RightMarker.GlobalPosition);
+        GlobalManager.ObjectNode.CreateSkidMark(_car.LeftMarker.GlobalPosition);
+        GlobalManager.ObjectNode.CreateSkidMark(_car.RightMarker.GlobalPosition);
         _skidTimer = 0;
     }
 }

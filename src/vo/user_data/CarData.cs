@@ -118,11 +118,11 @@ public partial class CarData : GodotObject
         CarData newCar = CopyCarData(car);
         // Loads the scene path from the original car, because the copy has no CarNodePath. A null
         // or wrong path makes GD.Load or Instantiate fail.
-        BaseCars sc = GD.Load<PackedScene>(car.CarNodePath).Instantiate<BaseCars>();
+        BaseCars carNode = GD.Load<PackedScene>(car.CarNodePath).Instantiate<BaseCars>();
         // PartsSup writes the part bonuses into newCar, not into the scene instance.
-        sc.PartsSup(newCar, parts);
+        carNode.PartsSup(newCar, parts);
         // 计算完删除这个车辆对象
-        sc.QueueFree();
+        carNode.QueueFree();
         return newCar;
     }
 

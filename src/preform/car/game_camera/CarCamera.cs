@@ -12,7 +12,7 @@ public partial class CarCamera : Node2D
     /// <summary>
     /// 缓动速度
     /// </summary>
-    private float _flowSpeed = 5f;
+    private float _followSpeed = 5f;
     private Node2D _followNode;
     
     /// <summary>
@@ -44,7 +44,7 @@ public partial class CarCamera : Node2D
         if (_followNode == null) return;
         
         // 跟随角色
-        GlobalPosition = GlobalPosition.Lerp(_followNode.GlobalPosition, (float)delta * _flowSpeed);
+        GlobalPosition = GlobalPosition.Lerp(_followNode.GlobalPosition, (float)delta * _followSpeed);
         // Zoom eases at a fixed rate of 1 per second, slower than the follow speed of 5.
         _camera.Zoom = _camera.Zoom.Lerp(_zoom, (float)delta * 1f);
     }
