@@ -46,11 +46,11 @@ namespace play_car.global_node
                 {
                     return;
                 }
-                var lastStr = parts[1];
+                var carName = parts[1];
                      
                 // 不在房间或已准备过的玩家不再触发开局
                 if (!_peers.TryGetValue(peerId, out var carSpawnData) || carSpawnData.Ready) return;
-                carSpawnData.CarName = lastStr;
+                carSpawnData.CarName = carName;
                 carSpawnData.Ready = true;
                 if (_peers.Count == RoomSize && _peers.Values.All(p => p.Ready))
                 {

@@ -80,8 +80,7 @@ namespace play_car.global_node
                 filePath = filePath,
                 rankId = rankId
             };
-            string uploadFileDataString = JsonSerializer.Serialize(uploadFileData);
-            _taptap.TapTapGetAccountInfo(uploadFileDataString);
+            _taptap.TapTapGetAccountInfo(JsonSerializer.Serialize(uploadFileData));
         }
 
        //更新云存档
@@ -224,20 +223,20 @@ namespace play_car.global_node
             }
             try
             {
-                var data1 = JsonSerializer.Deserialize<TapTapUserInfo>(data);
+                var userInfo = JsonSerializer.Deserialize<TapTapUserInfo>(data);
                 //调用上传文件
                 if (code == 2 && !string.IsNullOrEmpty(tag))
                 {
                     var uploadFileData = JsonSerializer.Deserialize<UploadFileData>(tag);
-                    FileUtil.UploadFile(uploadFileData.filePath, uploadFileData.rankId,data1.kid,data1.macKey);
+                    FileUtil.UploadFile(uploadFileData.filePath, uploadFileData.rankId,userInfo.kid,userInfo.macKey);
                
                 }
                 //调用获取云存档
                 if (code == 1)
                 {
                     CloudSaveList();
-                    GlobalManager.ResourceNode.GetUserData().UserId = data1.openId;
-                    GlobalManager.ResourceNode.GetUserData().UserName = data1.name;
+                    GlobalManager.ResourceNode.GetUserData().UserId = userInfo.openId;
+                    GlobalManager.ResourceNode.GetUserData().UserName = userInfo.name;
                     GlobalManager.ResourceNode.SaveUserData();
                 }
             }

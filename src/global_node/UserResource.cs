@@ -408,7 +408,7 @@ public partial class UserResource : Node
     /// </summary>
     /// <param name="keys"></param>
     /// <returns></returns>
-    public Godot.Collections.Dictionary<UserSettingData, Variant> LoadUserData(
+    public Godot.Collections.Dictionary<UserSettingData, Variant> LoadUserSetting(
         params UserSettingData[] keys)
     {
         

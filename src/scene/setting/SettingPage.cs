@@ -39,7 +39,7 @@ public partial class SettingPage : CanvasLayer
     {
         base._Ready();
         // Language is not read here; it only changes through the locale buttons below.
-        var data = GlobalManager.ResourceNode.LoadUserData([
+        var data = GlobalManager.ResourceNode.LoadUserSetting([
             UserSettingData.BgMusic, UserSettingData.SoundEffect, UserSettingData.Vibrate, UserSettingData.OptVibrate, UserSettingData.OptType
         ]);
         this._bgMusic.InitSwitch((bool)data[UserSettingData.BgMusic]);
@@ -86,7 +86,7 @@ public partial class SettingPage : CanvasLayer
             try
             {
                 // A button name that is not a number falls back to scheme 1.
-                this._optType = int.Parse((String)btn.Name);
+                this._optType = int.Parse(btn.Name);
             }
             catch (Exception)
             {
