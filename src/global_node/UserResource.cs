@@ -97,7 +97,7 @@ public partial class UserResource : Node
             //播放音频
             GlobalManager.AudioNode.CoinSound.Play();
             //发布信号
-            EmitSignal(SignalName.BalanceChanged, 1, _userData.GoldCoin);
+            EmitSignal(SignalName.BalanceChanged, (int)UserResourceType.COINS, _userData.GoldCoin);
 
             // Achievement progress counts only what is gained, never what is spent.
             if (coin > 0)
@@ -113,7 +113,7 @@ public partial class UserResource : Node
             //播放音频
             GlobalManager.AudioNode.DiamondSound.Play();
             //发布信号
-            EmitSignal(SignalName.BalanceChanged, 2, _userData.Diamond);
+            EmitSignal(SignalName.BalanceChanged, (int)UserResourceType.DIAMONDS, _userData.Diamond);
 
             if (diamond > 0) 
             {

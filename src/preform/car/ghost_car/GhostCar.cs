@@ -50,9 +50,9 @@ public partial class GhostCar : Node2D
         
         GlobalManager.GameDataNode.Connect(GameData.SignalName.StartCar, Callable.From((long state, bool replay) =>
         {
-            // State 0 starts a new race, so the cursor rewinds to replay the lap from its first
+            // Ready starts a new race, so the cursor rewinds to replay the lap from its first
             // frame.
-            if ((int)state == 0)
+            if ((GameState)state == GameState.Ready)
             {
                 _index = 0;
             }

@@ -74,7 +74,7 @@ public partial class FinishGame : CanvasLayer
 
 	private void RewardResult(int code, bool success)
 	{
-		if (success && code == 1)
+		if (success && code == (int)RewardStatus.Load)
 		{
 			_videoButton.Show();
 		}

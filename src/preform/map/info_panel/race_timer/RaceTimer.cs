@@ -23,8 +23,7 @@ public partial class RaceTimer : Godot.Label
 
     private void ConnectGameState(long state, bool replay)
     {
-        // The signal delivers the state as a long, so it is narrowed to int before the enum cast.
-        var gameState = (global_node.GameState)(int)state;
+        var gameState = (global_node.GameState)state;
         switch (gameState)
         {
             case global_node.GameState.Start:
