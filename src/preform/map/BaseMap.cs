@@ -79,9 +79,9 @@ public abstract partial class BaseMap : Node2D
 
     private void FindFireworks()
     {
-        var fireworks = GetNodeOrNull<Node2D>("Prop");
-        if (fireworks != null)
-            foreach (var child in fireworks.GetChildren())
+        var prop = GetNodeOrNull<Node2D>("Prop");
+        if (prop != null)
+            foreach (var child in prop.GetChildren())
                 if (child is Fireworks fw)
                     _fireworks.Add(fw);
     }
@@ -261,10 +261,10 @@ public abstract partial class BaseMap : Node2D
         currentTime += PlayerCar.CollisionsCount;
         if (!_replay)
         {
-            var map = GlobalManager.ResourceNode.GetUserData().GetMapBastTime(MapCode, MaxRoundCount);
+            var bastTime = GlobalManager.ResourceNode.GetUserData().GetMapBastTime(MapCode, MaxRoundCount);
             // A stored best of zero means no record yet, so the first finish always takes the save
             // path below.
-            if (map > 0 && map < currentTime)
+            if (bastTime > 0 && bastTime < currentTime)
             {
                 // A slower run than the best is still saved as a non-best ghost when it beats the
                 // ghost currently loaded for playback.
@@ -290,8 +290,8 @@ public abstract partial class BaseMap : Node2D
     /// </summary>
     private void FinishOneLap()
     {
-        foreach (var data in _fireworks)
-            data.Shot();
+        foreach (var firework in _fireworks)
+            firework.Shot();
     }
 
     #region 生命周期

@@ -11,7 +11,7 @@ public partial class NavigationMap : CanvasLayer
     [Export] private Sprite2D _map;
     [Export] private SubViewport _sub;
 
-    private BaseCars _cars;
+    private BaseCars _car;
     private List<Sprite2D> _tags = [];
     private float _scale = 1f;
     private List<GhostCar> _ghostCars;
@@ -19,25 +19,25 @@ public partial class NavigationMap : CanvasLayer
 
     public void InitData(BaseCars car, float scale, string path)
     {
-        _cars = car;
+        _car = car;
         _scale = scale;
         _map.Texture = GD.Load<Texture2D>(path);
     }
 
     /// <summary>
-    /// One tag is made per ghost, so _tags[i] always pairs with ghostCar[i] by index. Old tags are
+    /// One tag is made per ghost, so _tags[i] always pairs with ghostCars[i] by index. Old tags are
     /// freed first so a repeated call leaves no stale markers.
     /// </summary>
-    public void InitGhostCar(List<GhostCar> ghostCar)
+    public void InitGhostCar(List<GhostCar> ghostCars)
     {
-        _ghostCars = ghostCar;
+        _ghostCars = ghostCars;
         foreach (var sprite2D in _tags)
         {
             sprite2D.QueueFree();
         }
 
         _tags.Clear();
-        for (int i = ghostCar.Count - 1; i >= 0; --i)
+        for (int i = ghostCars.Count - 1; i >= 0; --i)
         {
             var tag = _scene.Instantiate<Sprite2D>();
             _tags.Add(tag);
@@ -49,15 +49,14 @@ public partial class NavigationMap : CanvasLayer
     {
         base._Process(delta);
 
-        if (_cars == null)
+        if (_car == null)
         {
             return;
         }
 
         // World position divided by the map scale gives minimap coordinates. For example, with
         // scale 10, a car at (500, 300) shows at (50, 30).
-        Vector2 pos = _cars.Position / _scale;
-        _player.Position = pos;
+        _player.Position = _car.Position / _scale;
         if (_ghostCars.Count != 0)
         {
             for (int i = 0; i < _ghostCars.Count; i++)
@@ -65,8 +64,7 @@ public partial class NavigationMap : CanvasLayer
                 // A freed ghost keeps its tag at its last shown position.
                 if (IsInstanceValid(_ghostCars[i]))
                 {
-                    Vector2 ghostCarPos = _ghostCars[i].Position / _scale;
-                    _tags[i].Position = ghostCarPos;
+                    _tags[i].Position = _ghostCars[i].Position / _scale;
                 }
             }
         }

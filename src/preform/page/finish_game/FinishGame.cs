@@ -212,24 +212,24 @@ public partial class FinishGame : CanvasLayer
 
 	private void CalculateReward(float task, InputHistory inputHistory)
 	{
-		var dictionary = _mapData.Rewards;
+		var rewards = _mapData.Rewards;
 
-		if (dictionary == null || dictionary.Count == 0)
+		if (rewards == null || rewards.Count == 0)
 		{
 			return;
 		}
 
-		float n = 0;
+		float rewardKey = 0;
 		float last = 0;
-		var starNum = dictionary.Count;
+		var starNum = rewards.Count;
 		// Thresholds are visited in ascending order and stars start at the threshold count, losing
 		// one for each threshold below the time. With thresholds 60, 70 and 80 and a time of 65,
 		// one is passed, so the result is two stars and the next key, 70, picks the reward.
-		foreach (var kv in dictionary.OrderBy(kv => kv.Key))
+		foreach (var kv in rewards.OrderBy(kv => kv.Key))
 		{
 			if (kv.Key >= task)
 			{
-				n = kv.Key;
+				rewardKey = kv.Key;
 				break;
 			}
 
@@ -263,9 +263,9 @@ public partial class FinishGame : CanvasLayer
 			_fireworks.Emitting = true;
 		}
 
-		// When every threshold is below the time, n stays at zero and starNum has already returned
-		// zero, so this lookup only runs with a real key.
-		dictionary.TryGetValue(n, out var reward);
+		// When every threshold is below the time, rewardKey stays at zero and starNum has already
+		// returned zero, so this lookup only runs with a real key.
+		rewards.TryGetValue(rewardKey, out var reward);
 		CreateRewardItem($"{starNum} 星", reward);
 		_rewardStar.InitStar(starNum);
 	}
@@ -287,20 +287,20 @@ public partial class FinishGame : CanvasLayer
 		
 
 		var grades = new List<UserGrade>();
-		var self = 0;
+		var selfRank = 0;
 		for (var i = 0; i < ghostData.Count; i++)
 		{
 			var g = ghostData[i];
 			var node = _scene.Instantiate<GradeItem>();
 			_gradeList.AddChild(node);
-			var selfB = false;
+			var isSelf = false;
 			// Only a non-ghost entry with the player's id is marked as self, so the player's own
 			// ghost still shows as a ghost.
 			if (g.UserId == data.UserId && !g.Ghost)
 			{
-				self = i + 1;
+				selfRank = i + 1;
 				node.InitData(i + 1, g.UserName, g.Date, true);
-				selfB = true;
+				isSelf = true;
 			}
 			else
 			{
@@ -315,17 +315,17 @@ public partial class FinishGame : CanvasLayer
 			grades.Add(new UserGrade
 			{
 				Rank = i + 1,
-				Self = selfB,
+				Self = isSelf,
 				UserName = g.UserName,
 				CostTime = g.Date
 			});
 		}
 
-		// A self of 1 with more than one racer means first place, and a self equal to the count
-		// means last place, which skips the nearby rank fetch.
-		if (ghostData.Count > 1 && self < ghostData.Count)
+		// A selfRank of 1 with more than one racer means first place, and a selfRank equal to the
+		// count means last place, which skips the nearby rank fetch.
+		if (ghostData.Count > 1 && selfRank < ghostData.Count)
 		{
-			if (self == 1)
+			if (selfRank == 1)
 			{
 				_crowdSound.Play();
 			}
@@ -337,7 +337,7 @@ public partial class FinishGame : CanvasLayer
 		{
 			// The rank reward is 3 per racer finishing behind the player. With 4 racers and the
 			// player second, it gives 3 * (4 - 2) = 6.
-			CreateRewardItem("排名", 3 * (ghostData.Count - self), self);
+			CreateRewardItem("排名", 3 * (ghostData.Count - selfRank), selfRank);
 		}
 
 		return grades;

@@ -14,10 +14,10 @@ public partial class SpeedBar : TextureRect
         if (car == null) return;
         float velocity = car.Velocity.Length();
         // Fraction of the top speed reachable with nitro, so only full nitro speed reaches 1.
-        var temp = velocity / (car.MaxSpeed * car.No2Strength);
+        var speedRatio = velocity / (car.MaxSpeed * car.No2Strength);
         // Maps the fraction 0..1 onto 40..270 degrees; half speed gives 40 + 115 = 155.
-        float speed = 40f + 230f * temp;
-        _pointer.RotationDegrees = speed;
+        float angle = 40f + 230f * speedRatio;
+        _pointer.RotationDegrees = angle;
         _speedLabel.Text = velocity.ToString(".");
     }
 }

@@ -20,7 +20,7 @@ public partial class TrafficLight : Node2D
 	/// Countdown step. StartLight sets it to 3, each timeout lowers it by one, the race starts at 0
 	/// and the light is hidden below 0.
 	/// </summary>
-	private int _i = 3;
+	private int _countdown = 3;
 	private bool _replay;
 	private Tween _tween;
 
@@ -56,13 +56,13 @@ public partial class TrafficLight : Node2D
     private void _on_timer_timeout()
 	{
 		// This is one tick after the start, so the timer stops and the light is hidden.
-		if (_i < 0)
+		if (_countdown < 0)
 		{
 			_timer.Stop();
 			Hide();
 			return;
 		}
-		else if (_i == 0)
+		else if (_countdown == 0)
 		{
 			_lightEndSound.Play();
 			_readyGoSound.Play();
@@ -83,7 +83,7 @@ public partial class TrafficLight : Node2D
 		_tween.SetTrans(Tween.TransitionType.Sine);
 		// Each tick fades the sprite in from transparent over 0.2 seconds.
 		_tween.TweenProperty(_sprite, "modulate", new Color(1, 1, 1, 1), 0.2F).From(new Color(1, 1, 1, 0));
-		_i--;
+		_countdown--;
 	}
 	/// <summary>
 	/// 音频播放结束
@@ -100,7 +100,7 @@ public partial class TrafficLight : Node2D
     private void StartLight()
 	{
 		Show();
-		_i = 3;
+		_countdown = 3;
 		_lightSound.Play();
 		_timer.Start();
 		_sprite.Frame = 1;
