@@ -74,15 +74,15 @@ public partial class CarList : TextureRect
         }
 
 
-        if (_carDataPages.TryGetValue(pageNum, out var CarCodes))
+        if (_carDataPages.TryGetValue(pageNum, out var carCodes))
         {
             // Every page always gets 16 slots, and any left over after the page's cars are filled
             // with empty cards.
             for (int i = 0; i < 16; i++)
             {
-                if (i < CarCodes.Count)
+                if (i < carCodes.Count)
                 {
-                    var carType = CarCodes[i];
+                    var carType = carCodes[i];
                     AddCar(carType);
                 }
                 else

@@ -54,10 +54,10 @@ public partial class CarDataSetting : Control
 
     private void InitBar(data_bar.DataBarVo vo, Callable callable)
     {
-        data_bar.DataBar data_bar = _bar.Instantiate<data_bar.DataBar>();
+        data_bar.DataBar bar = _bar.Instantiate<data_bar.DataBar>();
         // Bars are added to _box in call order, so they appear in the order InitData creates them.
-        _box.AddChild(data_bar);
-        data_bar.Init(vo, callable);
+        _box.AddChild(bar);
+        bar.Init(vo, callable);
     }
 
     /// <summary>

@@ -176,8 +176,8 @@ public partial class CarInfo : TextureRect
 			return;
 		}
 
-		var carUpgrade = _sellScene.Instantiate<sell_page.SellPartPage>();
-		GetParent().AddChild(carUpgrade);
-		carUpgrade.InitData(_partData);
+		var sellPage = _sellScene.Instantiate<sell_page.SellPartPage>();
+		GetParent().AddChild(sellPage);
+		sellPage.InitData(_partData);
 	}
 }

@@ -223,15 +223,15 @@ public partial class ShopInfo : TextureRect
 	void _buySuccessTween(Node2D node)
 	{
 		// Created from the tree so the tween runs independently of the node it animates.
-		var t = GetTree().CreateTween()
+		var tween = GetTree().CreateTween()
 		.SetEase(Tween.EaseType.Out)
 		.SetTrans(Tween.TransitionType.Back);
 		// Scale and fade run together; the fade lasts 1s while the scale ends at 0.6s, so Finished
 		// fires after 1s.
-		t.SetParallel();
-		t.TweenProperty(node, "scale", new Vector2(6, 6), 0.6f);
-		t.TweenProperty(node, "modulate", new Color(1, 1, 1, 0), 1);
-		t.Finished += () =>
+		tween.SetParallel();
+		tween.TweenProperty(node, "scale", new Vector2(6, 6), 0.6f);
+		tween.TweenProperty(node, "modulate", new Color(1, 1, 1, 0), 1);
+		tween.Finished += () =>
 		{
 			// The node may already be freed with this panel before the tween ends.
 			if (GodotObject.IsInstanceValid(node))

@@ -14,13 +14,13 @@ public partial class CarBoxItem : TextureRect
 	/// <summary>
 	/// Builds one row in list order. An empty list leaves a blank row for padding.
 	/// </summary>
-	public void AddCarBoxItem(List<CarData> carData)
+	public void AddCarBoxItem(List<CarData> cars)
 	{
-		foreach (var t in carData)
+		foreach (var car in cars)
 		{
 			var carBox = _carBoxScene.Instantiate<BoxCar>();
 			_hbox.AddChild(carBox);
-			carBox.InitData(t);
+			carBox.InitData(car);
 		}
 	}
 }

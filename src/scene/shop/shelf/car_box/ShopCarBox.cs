@@ -30,12 +30,12 @@ public partial class ShopCarBox : VBoxContainer
 			return;
 		}
 
-		List<List<CarData>> resData = new List<List<CarData>>();
+		List<List<CarData>> carRows = new List<List<CarData>>();
 
 		if (shopShelf.Place == CarPlace.Shop)
 		{
 			// Chunks by index into rows of three: seven cars give rows of 3, 3 and 1.
-			resData = CarsData.AllCars.Values
+			carRows = CarsData.AllCars.Values
 				.Select((p, index) => new { p, index })
 				.GroupBy(x => x.index / 3)
 				.Select(g => g.Select(x => x.p).ToList())
@@ -44,7 +44,7 @@ public partial class ShopCarBox : VBoxContainer
 		else if (shopShelf.Place == CarPlace.Garage)
 		{
 			// Owned keys missing from AllCars are dropped before chunking, so rows have no gaps.
-			resData = GlobalManager.ResourceNode.GetUserData().CarsData
+			carRows = GlobalManager.ResourceNode.GetUserData().CarsData
 				.Where(data => CarsData.AllCars.ContainsKey(data.Key)) // 确保键存在
 				.Select(data => CarsData.AllCars[data.Key]) // 获取对应的 CarData
 				.Select((p, index) => new { p, index })
@@ -53,17 +53,17 @@ public partial class ShopCarBox : VBoxContainer
 				.ToList();
 		}
 
-		foreach (var carData in resData)
+		foreach (var carRow in carRows)
 		{
 			CarBoxItem carBoxItem = _carItemScene.Instantiate<CarBoxItem>();
 			AddChild(carBoxItem);
-			carBoxItem.AddCarBoxItem(carData);
+			carBoxItem.AddCarBoxItem(carRow);
 		}
 
 		// Pads to four rows: two filled rows get two empty ones.
-		if (resData.Count < 4)
+		if (carRows.Count < 4)
 		{
-			for (int i = 0; i < 4 - resData.Count; i++)
+			for (int i = 0; i < 4 - carRows.Count; i++)
 			{
 				CarBoxItem carBoxItem = _carItemScene.Instantiate<CarBoxItem>();
 				AddChild(carBoxItem);

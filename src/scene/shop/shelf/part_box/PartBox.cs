@@ -42,11 +42,11 @@ public partial class PartBox : VBoxContainer
         else if (shopShelf.Place == CarPlace.Garage)
         {
             var partCodes = GlobalManager.ResourceNode.GetUserData().Parts.Duplicate();
-            foreach (var carData in GlobalManager.ResourceNode.GetUserData().CarsData.Values)
+            foreach (var carParts in GlobalManager.ResourceNode.GetUserData().CarsData.Values)
             {
                 // Fitted part codes are appended after the owned ones. A code that is both owned
                 // and fitted appears twice.
-                foreach (var code in carData)
+                foreach (var code in carParts)
                 {
                     partCodes.Add(code);
                 }
