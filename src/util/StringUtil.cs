@@ -32,9 +32,7 @@ namespace play_car.util
             try
             {
                 // Local time zone; out-of-range values end in the catch and give an empty string.
-                var dateTimeOffset = DateTimeOffset.FromUnixTimeSeconds(unix).ToLocalTime();
-                var dateTime = dateTimeOffset.DateTime;
-                return dateTime.ToString("yyyy-MM-dd HH:mm:ss");
+                return DateTimeOffset.FromUnixTimeSeconds(unix).ToLocalTime().DateTime.ToString("yyyy-MM-dd HH:mm:ss");
             }
             catch (Exception e)
             {
@@ -48,10 +46,10 @@ namespace play_car.util
         /// </summary>
         public static string TaskTimeToString(double task)
         {
-            var totalSeconds = (int)(task / 60);
-            var remainingSeconds = (int)(task % 60);
-            var miniSeconds = (int)((task - (int)task) * 1000);
-            return $"{totalSeconds:00}:{remainingSeconds:00}.{miniSeconds:000}";
+            var minutes = (int)(task / 60);
+            var seconds = (int)(task % 60);
+            var milliseconds = (int)((task - (int)task) * 1000);
+            return $"{minutes:00}:{seconds:00}.{milliseconds:000}";
         }
 
         /**
@@ -73,8 +71,7 @@ namespace play_car.util
             var calendar = CultureInfo.CurrentCulture.Calendar;
 
             // 获取当前周数
-            var weekNumber = calendar.GetWeekOfYear(currentDate, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
-            return weekNumber;
+            return calendar.GetWeekOfYear(currentDate, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
         }
     }
 }

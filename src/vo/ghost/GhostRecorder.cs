@@ -10,11 +10,11 @@ namespace play_car.vo.ghost
         /// <summary>
         /// Frames stay in call order and nothing sorts them, so record with rising times.
         /// </summary>
-        public void Record(BaseCars car, float unix)
+        public void Record(BaseCars car, float time)
         {
             Frames.Add(new GhostFrame
             {
-                Time = unix,
+                Time = time,
                 X = car.GlobalPosition.X,
                 Y = car.GlobalPosition.Y,
                 Rotation = car.Stack.StackRotation

@@ -76,9 +76,9 @@ namespace play_car.vo.ghost
                 {
                     // Flagging a local copy is what makes the player's own ghost distinguishable
                     // from other players' ghosts.
-                    var Ghost = data.Value;
-                    Ghost.Ghost = true;
-                    list.Add(Ghost);
+                    var ownGhost = data.Value;
+                    ownGhost.Ghost = true;
+                    list.Add(ownGhost);
                 }
             }
 

@@ -80,8 +80,7 @@ public partial class UserData : Resource
 
     public void AddCar(CarCodes carCode)
     {
-        var parts = CarsData.TryGetValue(carCode, out var carParts);
-        if (!parts)
+        if (!CarsData.TryGetValue(carCode, out _))
         {
             // An owned car starts with no parts; a car already present is left unchanged.
             CarsData.Add(carCode, new Godot.Collections.Array<PartCode>());

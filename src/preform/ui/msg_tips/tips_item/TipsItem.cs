@@ -17,9 +17,8 @@ public partial class TipsItem : NinePatchRect
     public void ShowMsgTips(string msg, bool warm, float ttl, bool unlock)
     {
         _label.Text = msg;
-        var combinedMinimumSize = _label.GetCombinedMinimumSize();
         // Add 20 px width and 10 px height of padding so the frame fits around the text.
-        CustomMinimumSize = combinedMinimumSize + new Vector2(20, 10);
+        CustomMinimumSize = _label.GetCombinedMinimumSize() + new Vector2(20, 10);
 
         // Warning takes precedence, so unlock only matters for non-warning tips.
         if (warm)
